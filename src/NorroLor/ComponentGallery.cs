@@ -168,7 +168,7 @@ namespace NorroLor
             Add("Controls/SignedSlider/Limited", 240, 30, (p, r) => UI.CreateSignedSlider(p, ChangeNumber, 30, -100, 100, r, 55));
             // The sample is taller than the slider: the slider sits at y 40, 30 high, and the
             // value tooltip is parented to the content so it falls inside the captured area.
-            Add("Controls/SignedSlider/ValueTooltip", 240, 72, (p, r) => UI.CreateSignedSlider(p, ChangeNumber, 40, -100, 100, new Rect(0f, 40f, r.width, 30f), valueFormatter: value => value + " / 100", tooltipParent: p), prepare: delegate (Transform p)
+            Add("Controls/SignedSlider/ValueTooltip", 240, 72, (p, r) => UI.CreateSignedSlider(p, ChangeNumber, 40, -100, 100, new Rect(0f, 40f, r.width, 30f), formatCaption: value => value + " / 100", tooltipParent: p), prepare: delegate (Transform p)
             {
                 // Simulates a left-button press and drag start on the slider feedback so its value
                 // tooltip appears. The event data uses the current EventSystem.
@@ -189,16 +189,16 @@ namespace NorroLor
                 input.ActivateInputField();
             });
             Add("Controls/InputField/CustomTextBounds", 220, 40, (p, r) => UI.CreateInputField(p, null, "Centered", r, new Rect(4f, 0f, 212f, 40f), fontSize: 18, alignment: TextAnchor.MiddleCenter));
-            Add("Controls/InputField/Placeholder", 220, 36, (p, r) => UI.CreateInputField(p, null, "", r, placeholder: "Search items…"));
+            Add("Controls/InputField/Placeholder", 220, 36, (p, r) => UI.CreateInputField(p, null, "", r, placeholderText: "Search items…"));
             Add("Controls/InputField/Disabled", 220, 36, (p, r) => UI.SetInputFieldEnabled(UI.CreateInputField(p, null, "Example text", r), false));
             Add("Controls/QuantitySelector/Default", 180, 28, (p, r) => UI.CreateQuantitySelector(p, ChangeNumber, 25, 0, 100, r));
-            Add("Controls/QuantitySelector/WithMaximum", 180, 28, (p, r) => UI.CreateQuantitySelector(p, ChangeNumber, 25, 0, 100, r, limitToMaximum: true));
+            Add("Controls/QuantitySelector/WithMaximum", 180, 28, (p, r) => UI.CreateQuantitySelector(p, ChangeNumber, 25, 0, 100, r, showMaximum: true));
             Add("Controls/QuantitySelector/Signed", 180, 28, (p, r) => UI.CreateQuantitySelector(p, ChangeNumber, -25, -100, 100, r));
             Add("Controls/QuantitySelector/Disabled", 180, 28, (p, r) => UI.CreateQuantitySelector(p, ChangeNumber, 25, 0, 100, r, false, false));
             Add("Controls/Checkmark/Inactive", 200, 30, (p, r) => UI.CreateCheckmark(p, false, "Requirement", r));
             Add("Controls/Checkmark/Active", 200, 30, (p, r) => UI.CreateCheckmark(p, true, "Requirement", r));
-            Add("Controls/Checkmark/ActiveIcon", 200, 30, (p, r) => UI.CreateCheckmark(p, true, "Requirement", r, icon: ExampleItem));
-            Add("Controls/Checkmark/InactiveIcon", 200, 30, (p, r) => UI.CreateCheckmark(p, false, "Requirement", r, icon: ExampleItem));
+            Add("Controls/Checkmark/ActiveIcon", 200, 30, (p, r) => UI.CreateCheckmark(p, true, "Requirement", r, iconPrefab: ExampleItem));
+            Add("Controls/Checkmark/InactiveIcon", 200, 30, (p, r) => UI.CreateCheckmark(p, false, "Requirement", r, iconPrefab: ExampleItem));
             Add("Navigation/TabGroup/Default", 368, 40, (p, r) => BuildTabGroup(p, r, false));
             Add("Navigation/TabGroup/Underline", 368, 56, (p, r) => BuildTabGroup(p, r, true));
             Add("Layout/Header/Unselected", 180, 30, (p, r) => UI.CreateHeader(p, Click, "Name", r, true, false, false));
@@ -229,7 +229,7 @@ namespace NorroLor
             Add("Graphics/Marker/Muted", 28, 28, (p, r) => UI.CreateMarker(p, UI.NativeInactiveMarkerColor, r));
             Add("Graphics/Marker/MutedOutlined", 28, 28, (p, r) => UI.CreateMarker(p, UI.NativeInactiveMarkerColor, r, true));
             Add("Overlays/Dialog/Default", 400, 106, (p, r) => UI.CreateDialog(p, "Dialog", r));
-            Add("Overlays/Dialog/LeftAligned", 400, 106, (p, r) => UI.CreateDialog(p, "Dialog", r, leftAlign: true));
+            Add("Overlays/Dialog/LeftAligned", 400, 106, (p, r) => UI.CreateDialog(p, "Dialog", r, leftAlignedTitle: true));
             Add("Overlays/Dialog/SingleAction", 400, 146, (p, r) => UI.CreateDialogAction(UI.CreateDialog(p, "Dialog", r).Content, Click, "Confirm", r.width, r.height));
             Add("Overlays/Dialog/DualAction", 400, 146, (p, r) => UI.CreateDialogActions(UI.CreateDialog(p, "Dialog", r).Content, Click, Click, "Confirm", r.width, r.height));
             // The notification is created without a rect, so its root is placed into the sample

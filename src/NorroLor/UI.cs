@@ -15,10 +15,6 @@ using System.Linq;
 using System.Collections.Generic;
 using HarmonyLib;
 using BepInEx;
-using BepInEx.Configuration;
-using Jotunn.Configs;
-using Jotunn.Entities;
-using Jotunn.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
@@ -3016,7 +3012,7 @@ namespace NorroLor
                         new Rect(boundary - BodyX, 0f, 1f, _minimumHeight)));
                 }
                 _empty = NativeUI.CreateText(_content, emptyMessage, new Rect(BodyX, BodyX, _width - 12f, RowHeight), 16,
-                    alignment: TextAnchor.MiddleCenter, color: NativeSecondaryText);
+                    alignment: TextAnchor.MiddleCenter, tint: NativeSecondaryText);
             }
 
             /// <summary>
