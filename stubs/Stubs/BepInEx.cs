@@ -2,7 +2,8 @@
  * Stand-in for the BepInEx mod loader: the plug-in attributes, BaseUnityPlugin with its Logger,
  * Paths.ConfigPath, log sources with listeners, and the Chainloader that finds the [BepInPlugin]
  * classes in the loaded plug-in assemblies and adds each, dependencies first, to the manager
- * game object, so that its Awake runs.
+ * game object, so that its Awake runs. At its end, the one member of the loader's own fork of
+ * Harmony that the plug-in calls, UnpatchSelf.
  */
 using System;
 using System.Collections.Generic;
