@@ -177,6 +177,11 @@ namespace UnityEngine.UI
             ShowGraphic();
         }
 
+        /// <summary>
+        /// The graphic assigned after the toggle was enabled takes its state here.
+        /// </summary>
+        protected override void Start() => ShowGraphic();
+
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable()) return;
