@@ -312,7 +312,7 @@ namespace NorroLor
             return image;
         }
 
-        public static GameObject CreatePanel(Transform parent, Rect rect, bool background = true, Color? color = null)
+        public static GameObject CreatePanel(Transform parent, Rect rect, bool background = false, Color? color = null)
         {
             // Each panel is named UI_Group and takes the parent's layer. Passing false to
             // SetParent keeps the rect relative to the parent rather than to world space.

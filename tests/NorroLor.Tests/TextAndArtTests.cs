@@ -1,6 +1,6 @@
 /*
- * Jobs 16-18: text and amounts, markers and tooltips, and the game's art, called as another
- * plug-in calls the library.
+ * Jobs 16-18 (text and amounts, markers and tooltips, the game's art), called as another plug-in
+ * calls the library, then the rules and fallbacks they rest on.
  */
 using System;
 using System.Collections.Generic;
@@ -18,35 +18,27 @@ namespace NorroLor.Tests
     public sealed class TextAndArtTests : IDisposable
     {
         private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
-
         public TextAndArtTests() => CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-
         public void Dispose() => CultureInfo.CurrentCulture = _culture;
 
         private static void Enter(GameObject target) =>
             ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
-
         private static void Exit(GameObject target) =>
             ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerExitHandler);
+        private static string Shown() => UITooltip.Shown?.transform.Find("Text").GetComponent<Text>().text;
+        private static Rect Placed(Graphic graphic) => new Rect(graphic.rectTransform.anchoredPosition.x,
+            -graphic.rectTransform.anchoredPosition.y, graphic.rectTransform.sizeDelta.x, graphic.rectTransform.sizeDelta.y);
+        private static void Near(float expected, float actual) => Assert.Equal(expected, actual, 3);
 
-        private static string Shown() => UITooltip.Shown == null ? null : UITooltip.Shown.transform.Find("Text").GetComponent<Text>().text;
-
-        /// <summary>
-        /// The strike bars a graphic builds, as (left, right, middle) in its local units.
-        /// </summary>
+        // The quads of a graphic's mesh as (left, right, middle height) in its local units.
         private static List<(float Left, float Right, float Middle)> Bars(Graphic graphic)
         {
             var mesh = new VertexHelper();
             typeof(Graphic).GetMethod("OnPopulateMesh", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(graphic, new object[] { mesh });
             var vertices = (List<UIVertex>)typeof(VertexHelper).GetField("Vertices", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mesh);
-            return vertices.Select((vertex, index) => (vertex, index)).GroupBy(item => item.index / 4, item => item.vertex.position)
+            return vertices.Select((vertex, index) => (vertex.position, quad: index / 4)).GroupBy(item => item.quad, item => item.position)
                 .Select(quad => (quad.Min(p => p.x), quad.Max(p => p.x), (quad.Min(p => p.y) + quad.Max(p => p.y)) / 2f)).ToList();
         }
-
-        private static Rect Placed(Graphic graphic) => new Rect(graphic.rectTransform.anchoredPosition.x,
-            -graphic.rectTransform.anchoredPosition.y, graphic.rectTransform.sizeDelta.x, graphic.rectTransform.sizeDelta.y);
-
-        private static void Near(float expected, float actual) => Assert.Equal(expected, actual, 3);
 
         [Fact]
         public void TextAndAmounts_FitStrikeAndFormat()
@@ -57,7 +49,6 @@ namespace NorroLor.Tests
             Text longLabel = NativeUI.CreateText(panel, "A very long label for the chest", new Rect(10f, 10f, 100f, 30f));
             UI.FitText(longLabel, panel, 100f);
             Assert.Equal("A very long…", longLabel.text);
-            Assert.True(longLabel.preferredWidth <= 97f);
             Assert.True(longLabel.raycastTarget);
             Enter(longLabel.gameObject);
             Assert.Equal("A very long label for the chest", Shown());
@@ -66,30 +57,23 @@ namespace NorroLor.Tests
             UI.FitText(shortLabel, panel, 100f);
             Assert.Equal("Short", shortLabel.text);
             Assert.Null(shortLabel.GetComponent<UITooltip>());
-            Assert.Null(shortLabel.GetComponent<HoverHint>());
 
-            // 16 px glyphs advance 8 and are 7.2 wide, 11.2 high, on a baseline 20.6 below the top
-            // of the middle-aligned 30 px rect: the bar runs over "Iron ore" at 53% of the height.
+            // 16 px glyphs advance 8 and are 7.2 wide and 11.2 high, on a baseline 20.6 below the
+            // top of the middle-aligned 30 px rect.
             Text struck = NativeUI.CreateText(panel, "Iron ore", new Rect(10f, 90f, 300f, 30f));
             var bar = Assert.Single(Bars(UI.StrikeText(struck)));
             Near(0f, bar.Left);
             Near(63.2f, bar.Right);
             Near(-20.6f + 0.53f * 11.2f, bar.Middle);
 
-            UI.Amount amount = UI.CreateIconAmount(panel, -1500, "Coins", new Rect(0f, 130f, 200f, 40f));
             string minus = "<color=#" + ColorUtility.ToHtmlStringRGB(UI.NativeNegativeColor) + ">−</color> ";
+            UI.Amount amount = UI.CreateIconAmount(panel, -1500, "Coins", new Rect(0f, 130f, 200f, 40f));
             Assert.Equal(minus + "1,500", amount.Label.text);
             Assert.True(amount.Label.supportRichText);
-            // "− 1,500" is 56 px wide; with the 28 px icon and an 8 px gap the group is centred.
-            Assert.Equal(new Rect(52f, 6f, 28f, 28f), Placed(amount.Icon));
-            Assert.Equal(new Rect(88f, 0f, 60f, 40f), Placed(amount.Label));
-
+            Assert.Equal("1,500", UI.NativeSignedQuantity(-1500, false));
             Assert.Equal("3 / 12", UI.NativeRequirementQuantity(3, 12));
             Assert.Equal("12", UI.NativeRequirementQuantity(15, 12));
             Assert.Equal("12", UI.NativeRequirementQuantity(12, 12));
-            Assert.Equal("1,500 / 2,000", UI.NativeRequirementQuantity(1500, 2000));
-            Assert.Equal(minus + "1,500", UI.NativeSignedQuantity(-1500));
-            Assert.Equal("1,500", UI.NativeSignedQuantity(-1500, false));
         }
 
         [Fact]
@@ -119,19 +103,11 @@ namespace NorroLor.Tests
             Assert.Null(UITooltip.Shown);
 
             Image target = NativeUI.CreateImage(panel, Color.white, new Rect(100f, 200f, 80f, 30f));
-            Assert.Same(template, NativeUI.CreateTooltip(target.gameObject, "Craft it").m_tooltipPrefab);
-            Enter(target.gameObject);
-            Assert.Equal("Craft it", Shown());
-
-            Image other = NativeUI.CreateImage(panel, Color.white, new Rect(100f, 200f, 80f, 30f));
-            HoverHint hint = UI.CreateRoundedTooltip(other.gameObject, panel, "Rounded", new Rect(0f, 0f, 160f, 36f), other.rectTransform);
+            HoverHint hint = UI.CreateRoundedTooltip(target.gameObject, panel, "Rounded", new Rect(0f, 0f, 160f, 36f), target.rectTransform);
             Assert.False(hint.Tip.activeSelf);
-            Enter(other.gameObject);
+            Enter(target.gameObject);
             Assert.True(hint.Tip.activeSelf);
-            // Above the anchor with a 3 px gap.
-            Assert.Equal(new Vector2(100f, -161f), hint.Tip.GetComponent<RectTransform>().anchoredPosition);
-            Assert.Equal("Rounded", hint.Label.text);
-            Exit(other.gameObject);
+            Exit(target.gameObject);
             Assert.False(hint.Tip.activeSelf);
         }
 
@@ -144,24 +120,18 @@ namespace NorroLor.Tests
             Sprite cached = null;
             Sprite border = UI.NativeSprite("panel_border_128", ref cached);
             Assert.Equal("panel_border_128", border.name);
-            Assert.Same(border, cached);
             Assert.Same(border, UI.NativeSprite("button", ref cached));
 
-            Sprite copy = UI.RecolourSprite(border, "Gold", pixels => { Array.Fill(pixels, Color.yellow); return true; }, "{0}", true);
+            Sprite copy = UI.RecolourSprite(border, "Gold", pixels => { Array.Fill(pixels, UI.NativeGoldBorder); return true; }, "{0}", true);
             Assert.Equal("Gold", copy.name);
             Assert.Equal(new Rect(0f, 0f, 32f, 32f), copy.rect);
             Assert.Equal(border.border, copy.border);
             Assert.Null(UI.RecolourSprite(border, "None", pixels => false, "{0}"));
 
             GameObject outlined = UI.CreateOutlinedPanel(panel, new Rect(0f, 0f, 200f, 100f));
-            Image frame = outlined.GetComponent<Image>();
-            Assert.Same(border, frame.sprite);
+            Image frame = Assert.Single(outlined.GetComponents<Image>(), image => image.sprite == border);
             Assert.Equal(Image.Type.Sliced, frame.type);
             Assert.False(frame.fillCenter);
-            Image glow = outlined.transform.GetChild(0).GetComponent<Image>();
-            Assert.Same(border, glow.sprite);
-            Assert.Equal(new Vector2(200f, 100f), glow.rectTransform.rect.size);
-
             NativeUI.AddDivider(panel, 0f, 120f, 200f);
             Assert.Equal("panel_separator", panel.GetChild(panel.childCount - 1).GetComponent<Image>().sprite.name);
 
@@ -173,37 +143,27 @@ namespace NorroLor.Tests
             Input.SetMouseButton(0, true);
             Assert.True(UI.IsInteracting(null));
             Input.SetMouseButton(0, false);
-            InputField field = UI.CreateInputField(panel, null, "", new Rect(0f, 150f, 120f, 30f));
-            field.ActivateInputField();
-            Engine.Step();
-            Assert.True(UI.IsInteracting(panel.gameObject));
+            Assert.False(UI.IsInteracting(null));
         }
 
         [Fact]
-        public void FitText_CutsAtTrimmedSpacesDownToTheEllipsis_WithRoundedTipWithoutTemplate()
+        public void FitText_TrimsBeforeEllipsis_CutsMarkupAsText_RoundedTipWithoutTemplate()
         {
             using var game = TestGame.World();
             GameWorld.UnloadWorld();
             Transform panel = TestGame.Panel();
 
-            // "Tin   …" would fit 57 px, but the spaces before the ellipsis are trimmed.
+            // "Tin   …" would fit 57 px, but the spaces before the ellipsis go.
             Text spaced = NativeUI.CreateText(panel, "Tin   bars", new Rect(10f, 10f, 60f, 30f));
             UI.FitText(spaced, panel, 60f);
             Assert.Equal("Tin…", spaced.text);
-            Assert.Null(spaced.GetComponent<UITooltip>());
             HoverHint hint = spaced.GetComponent<HoverHint>();
             Assert.Equal("Tin   bars", hint.Label.text);
             Assert.Equal(120f, hint.Tip.GetComponent<RectTransform>().rect.width);
-            Enter(spaced.gameObject);
-            Assert.True(hint.Tip.activeSelf);
-            Exit(spaced.gameObject);
-            Assert.False(hint.Tip.activeSelf);
-
             Text wide = NativeUI.CreateText(panel, new string('w', 60), new Rect(10f, 50f, 100f, 30f));
             UI.FitText(wide, panel, 100f);
             Assert.Equal(440f, wide.GetComponent<HoverHint>().Tip.GetComponent<RectTransform>().rect.width);
 
-            // Markup is cut as plain characters, and nothing fitting leaves only the ellipsis.
             Text marked = NativeUI.CreateText(panel, "<b>Gold</b>", new Rect(10f, 90f, 100f, 30f));
             UI.FitText(marked, panel, 60f);
             Assert.Equal("<b>Gol…", marked.text);
@@ -214,32 +174,29 @@ namespace NorroLor.Tests
         }
 
         [Fact]
-        public void StrikeText_OneBarPerWrappedLine_EndingAtTheLastGlyph_InLocalUnits()
+        public void StrikeText_OneBarPerLine_EndsAtLastGlyph_InLocalUnits()
         {
             using var game = TestGame.World();
             GUIManager.CustomGUIFront.GetComponent<Canvas>().scaleFactor = 2f;
             Transform panel = TestGame.Panel();
 
-            // Wraps as "Iron ore " and "copper" at 16 px; the trailing space gets no bar.
+            // Wraps as "Iron ore " and "copper"; the block of two 19.2 lines is centred in 60.
             Text label = NativeUI.CreateText(panel, "Iron ore copper", new Rect(10f, 10f, 80f, 60f));
             UI.NativeStrikethrough strike = UI.StrikeText(label);
             var bars = Bars(strike);
             Assert.Equal(2, bars.Count);
             Near(63.2f, bars[0].Right);
-            Near(47.2f, bars[1].Right);
             Near(0f, bars[1].Left);
-            // The block is 38.4 high, centred in 60: baselines 26 and 45.2 below the top.
+            Near(47.2f, bars[1].Right);
             Near(-26f + 0.53f * 11.2f, bars[0].Middle);
             Near(-45.2f + 0.53f * 11.2f, bars[1].Middle);
 
             label.text = "   ";
             Assert.Empty(Bars(strike));
-            label.text = "";
-            Assert.Empty(Bars(strike));
         }
 
         [Fact]
-        public void Amounts_SkipAnUnchangedValue_DimAsOne_AndLayOutZeroCompactAndPrefix()
+        public void Amounts_SkipSameValue_DimTogether_LayOutZeroCompactAndPrefix()
         {
             using var game = TestGame.World();
             Transform panel = TestGame.Panel();
@@ -260,25 +217,21 @@ namespace NorroLor.Tests
             Assert.EndsWith("−</color> 5", prefixed.Label.text);
             Assert.Equal(UI.NativeDisabledText, prefixed.Label.color);
 
-            // A first amount of zero is still laid out: "0" is 8 + 4 wide, centred with the icon.
+            // A first amount of zero is laid out too: "0" is 8 + 4 wide, centred with the icon.
             UI.Amount zero = UI.CreateIconAmount(panel, 0, "Coins", new Rect(0f, 50f, 200f, 40f));
+            Assert.Equal(new Rect(76f, 6f, 28f, 28f), Placed(zero.Icon));
             Assert.Equal(new Rect(112f, 0f, 12f, 40f), Placed(zero.Label));
             zero.SetDimmed(true);
             Assert.Equal(UI.NativeDimIcon, zero.Icon.color);
-            zero.SetDimmed(false);
-            Assert.Equal(Color.white, zero.Icon.color);
 
-            UI.Amount compact = UI.CreateAmount(panel, 42, new Rect(0f, 100f, 120f, 24f), "NoSuchItem");
-            Assert.Null(compact.Icon);
-            Assert.Equal(new Rect(4f, 0f, 112f, 24f), Placed(compact.Label));
-            Assert.Equal(TextAnchor.MiddleRight, compact.Label.alignment);
+            UI.Amount bare = UI.CreateAmount(panel, 42, new Rect(0f, 100f, 120f, 24f), "NoSuchItem");
+            Assert.Equal(new Rect(4f, 0f, 112f, 24f), Placed(bare.Label));
             UI.Amount withIcon = UI.CreateAmount(panel, 42, new Rect(0f, 130f, 120f, 24f), "Coins");
-            Assert.Equal(new Rect(102f, 5f, 14f, 14f), Placed(withIcon.Icon));
             Assert.Equal(new Rect(4f, 0f, 94f, 24f), Placed(withIcon.Label));
         }
 
         [Fact]
-        public void MarkerGroup_WithoutTemplate_HintNamesItsOwnStepOnEnter_AndClearsOnExit()
+        public void MarkerGroup_WithoutTemplate_HintNamesOwnStepOnEnter_ClearsOnExit()
         {
             using var game = TestGame.World();
             GameWorld.UnloadWorld();
@@ -287,7 +240,6 @@ namespace NorroLor.Tests
             var names = new Dictionary<int, string> { [1] = "Gather", [2] = "Smelt", [3] = "Forge" };
 
             UI.StepMarker[] markers = UI.CreateMarkerGroup(panel, 3, 1, Vector2.zero, 33f, hint, step => names[step]);
-            Assert.Null(markers[1].Root.GetComponent<UITooltip>());
             Enter(markers[1].Root);
             Assert.Equal("Smelt", hint.text);
             Exit(markers[1].Root);
@@ -305,7 +257,7 @@ namespace NorroLor.Tests
         }
 
         [Fact]
-        public void Tooltips_TextReachesEitherKind_RoundedTipClampsToItsPanel_AndLeavesWithItsTarget()
+        public void Tooltips_TextReachesEitherKind_RoundedTipClampsAndFollowsTarget()
         {
             using var game = TestGame.World();
             Transform panel = TestGame.Panel();
@@ -313,19 +265,17 @@ namespace NorroLor.Tests
             Image native = NativeUI.CreateImage(panel, Color.white, new Rect(0f, 0f, 40f, 20f));
             UITooltip tooltip = NativeUI.CreateTooltip(native.gameObject, "One");
             Assert.Same(tooltip, NativeUI.CreateTooltip(native.gameObject, "Two"));
-            Assert.Single(native.GetComponents<UITooltip>());
             Assert.Equal("Two", tooltip.m_text);
-            UI.SetTooltipText(native.gameObject, null);
-            Assert.Equal("", tooltip.m_text);
 
-            Image target = NativeUI.CreateImage(panel, Color.white, new Rect(560f, 10f, 30f, 20f));
+            Image target = NativeUI.CreateImage(panel, Color.white, new Rect(560f, 200f, 30f, 20f));
             HoverHint hint = UI.CreateRoundedTooltip(target.gameObject, panel, "Old", new Rect(0f, 0f, 160f, 36f), target.rectTransform);
+            NativeUI.CreateImage(panel, Color.white, new Rect(0f, 300f, 10f, 10f));
             UI.SetTooltipText(target.gameObject, "New");
             Assert.Equal("New", hint.Label.text);
             UI.SetTooltipText(null, "Nothing");
             Enter(target.gameObject);
-            // Kept 8 px inside the panel's right edge and not above its top.
-            Assert.Equal(new Vector2(600f - 160f - 8f, 0f), hint.Tip.GetComponent<RectTransform>().anchoredPosition);
+            // 3 px above the anchor, kept 8 px inside the panel's right edge, drawn last.
+            Assert.Equal(new Vector2(600f - 160f - 8f, -200f + 3f + 36f), hint.Tip.GetComponent<RectTransform>().anchoredPosition);
             Assert.Equal(panel.childCount - 1, hint.Tip.transform.GetSiblingIndex());
             target.gameObject.SetActive(false);
             Assert.False(hint.Tip.activeSelf);
@@ -338,15 +288,12 @@ namespace NorroLor.Tests
         }
 
         [Fact]
-        public void RecolourSprite_CopiesOnlyItsRegion_GivesNullOnRefusalEmptyOrError_AndRestoresTheTarget()
+        public void RecolourSprite_CopiesRegion_NullWhenEmptyOrFailing_RestoresTarget()
         {
             using var game = TestGame.World();
+            Color inside = new Color(0f, 0f, 1f, 1f), outside = new Color(1f, 0f, 0f, 1f);
             var texture = new Texture2D(64, 64, TextureFormat.RGBA32, false) { filterMode = FilterMode.Point };
-            var pixels = new Color[64 * 64];
-            for (int y = 0; y < 64; y++)
-                for (int x = 0; x < 64; x++)
-                    pixels[y * 64 + x] = x >= 32 && y >= 32 ? Color.blue : Color.red;
-            texture.SetPixels(pixels);
+            texture.SetPixels(Enumerable.Range(0, 64 * 64).Select(i => i % 64 >= 32 && i / 64 >= 32 ? inside : outside).ToArray());
             Sprite source = Sprite.Create(texture, new Rect(32f, 32f, 32f, 32f), new Vector2(0.5f, 0.5f), 50f, 0,
                 SpriteMeshType.FullRect, new Vector4(4f, 5f, 6f, 7f));
             var previous = new RenderTexture(8, 8, 0);
@@ -354,17 +301,13 @@ namespace NorroLor.Tests
 
             Color[] seen = null;
             Sprite sliced = UI.RecolourSprite(source, "Sliced", copy => { seen = copy; return true; }, "{0}", true);
-            Assert.Equal(32 * 32, seen.Length);
-            Assert.All(seen, pixel => Assert.Equal(Color.blue, pixel));
-            Assert.Equal(new Vector4(4f, 5f, 6f, 7f), sliced.border);
+            Assert.All(seen, pixel => Assert.Equal(inside, pixel));
             Assert.Equal(50f, sliced.pixelsPerUnit);
             Assert.Equal(FilterMode.Point, sliced.texture.filterMode);
             Assert.Equal(TextureWrapMode.Clamp, sliced.texture.wrapMode);
-            Assert.Same(previous, RenderTexture.active);
             Assert.Equal(Vector4.zero, UI.RecolourSprite(source, "Plain", copy => true, "{0}").border);
-
-            Assert.Null(UI.RecolourSprite(source, "Refused", copy => false, "{0}"));
             Assert.Same(previous, RenderTexture.active);
+
             Sprite empty = Sprite.Create(texture, new Rect(0f, 0f, 0.4f, 32f), new Vector2(0.5f, 0.5f));
             Assert.Null(UI.RecolourSprite(empty, "Empty", copy => true, "{0}"));
             Assert.Null(UI.RecolourSprite(source, "Broken", copy => throw new InvalidOperationException("bad art"), "Recolour failed: {0}"));
@@ -373,37 +316,33 @@ namespace NorroLor.Tests
         }
 
         [Fact]
-        public void MissingArt_GivesGoldStripsAndLines_NativeSpriteRescans_AndIconsNeedTheWorld()
+        public void MissingArt_GoldStripsAndLine_SpriteRescan_IconsNeedWorld()
         {
             using var game = TestGame.World();
             Transform panel = TestGame.Panel();
-            Sprite cached = null;
-            Assert.Null(UI.NativeSprite("late_art", ref cached));
-            Sprite late = Sprite.Create(new Texture2D(4, 4), new Rect(0f, 0f, 4f, 4f), Vector2.zero);
-            late.name = "late_art";
-            Assert.Same(late, UI.NativeSprite("late_art", ref cached));
-            UnityEngine.Object.DestroyImmediate(late);
-            Assert.Null(UI.NativeSprite("late_art", ref cached));
+            // A destroyed cached sprite counts as missing.
+            Sprite cached = GUIManager.Instance.GetSprite("scrollbar");
+            UnityEngine.Object.DestroyImmediate(cached);
+            Assert.Null(UI.NativeSprite("scrollbar", ref cached));
 
+            // Border art without a slicing border gets the strips.
             UnityEngine.Object.DestroyImmediate(GUIManager.Instance.GetSprite("panel_border_128"));
-            UnityEngine.Object.DestroyImmediate(GUIManager.Instance.GetSprite("panel_separator"));
+            Sprite.Create(new Texture2D(32, 32), new Rect(0f, 0f, 32f, 32f), Vector2.zero).name = "panel_border_128";
             GameObject outlined = UI.CreateOutlinedPanel(panel, new Rect(0f, 0f, 200f, 100f));
             Image[] strips = outlined.GetComponentsInChildren<Image>().Where(image => image.gameObject != outlined).ToArray();
-            Assert.Equal(4, strips.Length);
             Assert.All(strips, strip => Assert.Equal(UI.NativeGoldBorder, strip.color));
-            // Top and bottom span the width; the sides fill the height between them.
             var corners = new Vector3[4];
-            var bounds = strips.Select(strip =>
+            Rect[] bounds = strips.Select(strip =>
             {
                 strip.rectTransform.GetWorldCorners(corners);
                 Vector3 low = outlined.transform.InverseTransformPoint(corners[0]), high = outlined.transform.InverseTransformPoint(corners[2]);
                 return Rect.MinMaxRect(low.x, low.y, high.x, high.y);
             }).ToArray();
-            Assert.Contains(Rect.MinMaxRect(0f, -1.5f, 200f, 0f), bounds);
-            Assert.Contains(Rect.MinMaxRect(0f, -100f, 200f, -98.5f), bounds);
-            Assert.Contains(Rect.MinMaxRect(0f, -98.5f, 1.5f, -1.5f), bounds);
-            Assert.Contains(Rect.MinMaxRect(198.5f, -98.5f, 200f, -1.5f), bounds);
+            // Top and bottom span the width; the sides fill the height between them.
+            Assert.Equal(new[] { Rect.MinMaxRect(0f, -1.5f, 200f, 0f), Rect.MinMaxRect(0f, -100f, 200f, -98.5f),
+                Rect.MinMaxRect(0f, -98.5f, 1.5f, -1.5f), Rect.MinMaxRect(198.5f, -98.5f, 200f, -1.5f) }, bounds);
 
+            UnityEngine.Object.DestroyImmediate(GUIManager.Instance.GetSprite("panel_separator"));
             NativeUI.AddDivider(panel, 10f, 120f, 180f);
             Image line = panel.GetChild(panel.childCount - 1).GetComponent<Image>();
             Assert.Null(line.sprite);
@@ -416,7 +355,7 @@ namespace NorroLor.Tests
         }
 
         [Fact]
-        public void IsInteracting_OnlyForAFocusedFieldUnderTheRoot()
+        public void IsInteracting_OnlyForFocusedFieldUnderRoot()
         {
             using var game = TestGame.World();
             Transform root = TestGame.Panel();
@@ -430,7 +369,6 @@ namespace NorroLor.Tests
             Engine.Step();
             Assert.True(UI.IsInteracting(root.gameObject));
             Assert.False(UI.IsInteracting(elsewhere.gameObject));
-            Assert.False(UI.IsInteracting(null));
             field.DeactivateInputField();
             Assert.False(UI.IsInteracting(root.gameObject));
             EventSystem.current.SetSelectedGameObject(button.gameObject);

@@ -33,6 +33,7 @@ namespace UnityEngine.UI
         }
     }
 
+    [DisallowMultipleComponent]
     public abstract class Graphic : UIBehaviour
     {
         private Color _color = Color.white;

@@ -157,8 +157,18 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
+        /// <summary>
+        /// A type marked [DisallowMultipleComponent] (such as every UI Graphic) is refused, with an
+        /// error in the log, when the object already has one of its kind.
+        /// </summary>
         public Component AddComponent(Type type)
         {
+            for (Type kind = type; kind != null; kind = kind.BaseType)
+                if (kind.IsDefined(typeof(DisallowMultipleComponent), false) && Components.Any(kind.IsInstanceOfType))
+                {
+                    Debug.LogError($"Can't add component '{type.Name}' to {name} because it already has a component of type '{kind.Name}'.");
+                    return null;
+                }
             var component = (Component)Activator.CreateInstance(type, true);
             component.gameObject = this;
             Components.Add(component);
@@ -245,6 +255,9 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutines(c => c == routine);
         public void StopAllCoroutines() => Engine.StopCoroutines(c => c.Owner == this);
     }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class DisallowMultipleComponent : Attribute { }
 
     public class YieldInstruction { }
 
