@@ -64,19 +64,12 @@ namespace BepInEx
         /// </summary>
         public static string ConfigPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "BepInEx", "config");
     }
-
-    public sealed class PluginInfo
-    {
-        public BepInPlugin Metadata { get; internal set; }
-        public BaseUnityPlugin Instance { get; internal set; }
-    }
 }
 
 namespace BepInEx.Bootstrap
 {
     public static class Chainloader
     {
-        public static Dictionary<string, PluginInfo> PluginInfos { get; } = new Dictionary<string, PluginInfo>();
         public static GameObject ManagerObject { get; private set; }
 
         public static IEnumerable<Assembly> LoadFolder(string folder) =>
@@ -92,7 +85,6 @@ namespace BepInEx.Bootstrap
                 .Where(t => typeof(BaseUnityPlugin).IsAssignableFrom(t) && !t.IsAbstract && t.GetCustomAttribute<BepInPlugin>() != null)
                 .ToDictionary(t => t.GetCustomAttribute<BepInPlugin>().GUID);
             var log = Logging.Logger.CreateLogSource("BepInEx");
-            PluginInfos.Clear();
             ManagerObject = new GameObject("BepInEx_Manager");
             var visited = new HashSet<string>();
             void Load(string guid)
@@ -103,7 +95,7 @@ namespace BepInEx.Bootstrap
                     if (plugins.ContainsKey(dependency.DependencyGUID)) Load(dependency.DependencyGUID);
                 BepInPlugin metadata = type.GetCustomAttribute<BepInPlugin>();
                 log.LogInfo($"Loading [{metadata.Name} {metadata.Version}]");
-                PluginInfos[guid] = new PluginInfo { Metadata = metadata, Instance = (BaseUnityPlugin)ManagerObject.AddComponent(type) };
+                ManagerObject.AddComponent(type);
             }
             foreach (string guid in plugins.Keys.OrderBy(g => g)) Load(guid);
             log.LogInfo("Chainloader startup complete");
@@ -136,10 +128,8 @@ namespace BepInEx.Logging
         public string SourceName { get; }
         public void Log(LogLevel level, object data) { foreach (ILogListener listener in Logger.Listeners.ToArray()) listener.LogEvent(this, new LogEventArgs(data, level, this)); }
         public void LogInfo(object data) => Log(LogLevel.Info, data);
-        public void LogMessage(object data) => Log(LogLevel.Message, data);
         public void LogWarning(object data) => Log(LogLevel.Warning, data);
         public void LogError(object data) => Log(LogLevel.Error, data);
-        public void LogDebug(object data) => Log(LogLevel.Debug, data);
     }
 
     public static class Logger

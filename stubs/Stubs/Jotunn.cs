@@ -74,8 +74,12 @@ namespace Jotunn.Managers
             return element;
         }
 
-        private static RectTransform Stretch(GameObject element, Transform parent, Vector2 inset)
+        /// <summary>
+        /// A text in the bold serif font filling its parent less the inset on every side.
+        /// </summary>
+        private Text StretchedText(string name, Transform parent, Vector2 inset, string text, int fontSize, Color color)
         {
+            var element = new GameObject(name, typeof(RectTransform));
             element.layer = parent.gameObject.layer;
             element.transform.SetParent(parent, false);
             var rect = (RectTransform)element.transform;
@@ -83,7 +87,12 @@ namespace Jotunn.Managers
             rect.anchorMax = Vector2.one;
             rect.offsetMin = inset;
             rect.offsetMax = -inset;
-            return rect;
+            var label = element.AddComponent<Text>();
+            label.text = text;
+            label.font = AveriaSerifBold;
+            label.fontSize = fontSize;
+            label.color = color;
+            return label;
         }
 
         public GameObject CreateButton(string text, Transform parent, Vector2 anchorMin, Vector2 anchorMax, Vector2 position, float width = 0f, float height = 0f)
@@ -94,14 +103,7 @@ namespace Jotunn.Managers
             image.type = Image.Type.Sliced;
             var button = element.AddComponent<Button>();
             button.targetGraphic = image;
-            var caption = new GameObject("Text", typeof(RectTransform));
-            Stretch(caption, element.transform, Vector2.zero);
-            var label = caption.AddComponent<Text>();
-            label.text = text;
-            label.font = AveriaSerifBold;
-            label.fontSize = 16;
-            label.alignment = TextAnchor.MiddleCenter;
-            label.color = Color.white;
+            StretchedText("Text", element.transform, Vector2.zero, text, 16, Color.white).alignment = TextAnchor.MiddleCenter;
             return element;
         }
 
@@ -129,21 +131,10 @@ namespace Jotunn.Managers
             var field = element.AddComponent<InputField>();
             field.targetGraphic = image;
             field.contentType = contentType;
-            var placeholder = new GameObject("Placeholder", typeof(RectTransform));
-            Stretch(placeholder, element.transform, new Vector2(10f, 6f));
-            var hint = placeholder.AddComponent<Text>();
-            hint.text = placeholderText;
-            hint.font = AveriaSerifBold;
-            hint.fontSize = fontSize;
+            var hint = StretchedText("Placeholder", element.transform, new Vector2(10f, 6f), placeholderText, fontSize, Color.grey);
             hint.fontStyle = FontStyle.Italic;
-            hint.color = Color.grey;
-            var textObject = new GameObject("Text", typeof(RectTransform));
-            Stretch(textObject, element.transform, new Vector2(10f, 6f));
-            var label = textObject.AddComponent<Text>();
-            label.font = AveriaSerifBold;
-            label.fontSize = fontSize;
+            var label = StretchedText("Text", element.transform, new Vector2(10f, 6f), "", fontSize, Color.white);
             label.supportRichText = false;
-            label.color = Color.white;
             field.textComponent = label;
             field.placeholder = hint;
             field.ForceLabelUpdate();

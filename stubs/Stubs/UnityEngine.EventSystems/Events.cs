@@ -88,7 +88,6 @@ namespace UnityEngine.EventSystems
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 scrollDelta { get; set; }
-        public int clickCount { get; set; } = 1;
         public bool dragging { get; set; }
     }
 

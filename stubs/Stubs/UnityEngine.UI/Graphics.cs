@@ -15,7 +15,6 @@ namespace UnityEngine.UI
         internal readonly List<UIVertex> Vertices = new List<UIVertex>();
         internal readonly List<int> Indices = new List<int>();
         public int currentVertCount => Vertices.Count;
-        public int currentIndexCount => Indices.Count;
         public void Clear() { Vertices.Clear(); Indices.Clear(); }
         public void AddVert(Vector3 position, Color32 color, Vector2 uv0) => Vertices.Add(new UIVertex { position = position, color = color, uv0 = new Vector4(uv0.x, uv0.y, 0f, 0f) });
         public void AddVert(UIVertex vertex) => Vertices.Add(vertex);
@@ -47,12 +46,10 @@ namespace UnityEngine.UI
         /// Meshes are rebuilt at every render, so a dirty mark needs no bookkeeping.
         /// </summary>
         public virtual void SetVerticesDirty() { }
-        public virtual void SetAllDirty() { }
 
         public Vector2 PixelAdjustPoint(Vector2 point) => point;
 
         public void CrossFadeColor(Color target, float duration, bool ignoreTimeScale, bool useAlpha) => canvasRenderer.SetColor(target);
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => canvasRenderer.SetAlpha(alpha);
 
         internal void BuildMesh(VertexHelper mesh) => OnPopulateMesh(mesh);
 
@@ -65,7 +62,6 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public class Image : MaskableGraphic
@@ -156,7 +152,6 @@ namespace UnityEngine.UI
         };
 
         public float preferredWidth => cachedTextGeneratorForLayout.GetPreferredWidth(text, GetGenerationSettings(Vector2.zero)) / pixelsPerUnit;
-        public float preferredHeight => cachedTextGeneratorForLayout.GetPreferredHeight(text, GetGenerationSettings(new Vector2(rectTransform.rect.width, 0f))) / pixelsPerUnit;
 
         protected override void OnPopulateMesh(VertexHelper mesh)
         {

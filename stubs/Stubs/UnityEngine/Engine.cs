@@ -329,10 +329,7 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => Held.Contains(key) && !_previous.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => !Held.Contains(key) && _previous.Contains(key);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 
         internal static void EndFrame()
         {
@@ -373,8 +370,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => Application.Log(message?.ToString(), "", LogType.Log);
-        public static void LogWarning(object message) => Application.Log(message?.ToString(), "", LogType.Warning);
         public static void LogError(object message) => Application.Log(message?.ToString(), "", LogType.Error);
         public static void LogException(Exception error) => Application.Log(error.GetType().Name + ": " + error.Message, error.StackTrace ?? "", LogType.Exception);
     }

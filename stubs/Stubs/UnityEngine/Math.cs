@@ -159,7 +159,6 @@ namespace UnityEngine
         public static float Round(float value) => (float)Math.Round(value, MidpointRounding.ToEven);
         public static int RoundToInt(float value) => (int)Math.Round(value, MidpointRounding.ToEven);
         public static int FloorToInt(float value) => (int)Math.Floor(value);
-        public static int CeilToInt(float value) => (int)Math.Ceiling(value);
         public static float Floor(float value) => (float)Math.Floor(value);
         public static float Ceil(float value) => (float)Math.Ceiling(value);
         public static float Sin(float value) => (float)Math.Sin(value);

@@ -27,8 +27,6 @@ namespace UnityEngine
 
         public virtual string name { get => _name; set => _name = value ?? ""; }
 
-        public int GetInstanceID() => _id;
-
         public static bool operator ==(Object a, Object b)
         {
             bool aNull = a is null || a.Destroyed, bNull = b is null || b.Destroyed;
@@ -56,11 +54,6 @@ namespace UnityEngine
             Engine.DestroyNow(target);
         }
 
-        public static void DontDestroyOnLoad(Object target) { }
-
-        public static T FindObjectOfType<T>() where T : Object => Resources.FindObjectsOfTypeAll<T>()
-            .FirstOrDefault(o => !(o is Component c) || c.gameObject.activeInHierarchy);
-
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
@@ -73,8 +66,6 @@ namespace UnityEngine
             Engine.Activate(copy);
             return original is GameObject ? (T)(Object)copy : (T)map[original];
         }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
 
         /// <summary>
         /// Copies a hierarchy component by component. Each component keeps a field-by-field copy
@@ -285,10 +276,4 @@ namespace UnityEngine
         public override bool keepWaiting => Time.realtimeSinceStartup < _until;
     }
 
-    public sealed class WaitForSeconds : CustomYieldInstruction
-    {
-        private readonly float _until;
-        public WaitForSeconds(float seconds) { _until = Time.time + seconds; }
-        public override bool keepWaiting => Time.time < _until;
-    }
 }

@@ -91,8 +91,6 @@ namespace UnityEngine
             for (int i = 0; i < Pixels.Length; i++) Pixels[i] = Store(colors[i]);
         }
 
-        public void SetPixel(int x, int y, Color color) { CheckReadable(); Pixels[y * width + x] = Store(color); }
-        public Color GetPixel(int x, int y) { CheckReadable(); return Pixels[y * width + x]; }
 
         /// <summary>
         /// Copies a block of the active render texture to (destX, destY).

@@ -58,7 +58,6 @@ namespace UnityEngine
         private readonly List<UILineInfo> _lines = new List<UILineInfo>();
         public IList<UIVertex> verts => _verts;
         public IList<UILineInfo> lines => _lines;
-        public int fontSizeUsedForBestFit { get; private set; }
 
         /// <summary>
         /// The visible characters and their colours once rich-text tags are taken out.
@@ -122,12 +121,6 @@ namespace UnityEngine
             return Lines(Characters(text ?? "", settings), size, 0f, false).Max(line => line.Count) * size * Advance;
         }
 
-        public float GetPreferredHeight(string text, TextGenerationSettings settings)
-        {
-            float scale = Scale(settings);
-            return Fits(Characters(text ?? "", settings), settings.fontSize * scale, settings, settings.generationExtents * scale);
-        }
-
         private static float Scale(TextGenerationSettings settings) => settings.scaleFactor > 0f ? settings.scaleFactor : 1f;
 
         public bool Populate(string text, TextGenerationSettings settings)
@@ -148,7 +141,6 @@ namespace UnityEngine
                     if (!wide && Fits(characters, candidate * scale, settings, extents) <= extents.y + 0.001f) { fontSize = candidate; break; }
                 }
             }
-            fontSizeUsedForBestFit = fontSize;
             float size = fontSize * scale, lineHeight = size * LineHeight * Math.Max(settings.lineSpacing, 0.01f);
             var laid = Lines(characters, size, extents.x, settings.horizontalOverflow == HorizontalWrapMode.Wrap);
             if (settings.verticalOverflow == VerticalWrapMode.Truncate)

@@ -24,7 +24,6 @@ namespace UnityEngine
         public Transform parent { get => _parent; set => SetParent(value, true); }
         public int childCount => Children.Count;
         public Transform GetChild(int index) => Children[index];
-        public Transform root => _parent == null ? this : _parent.root;
 
         public Vector3 position
         {
