@@ -224,9 +224,9 @@ namespace NorroLor
             // Throwing turns a missing icon into a recorded skip for this file instead of an empty
             // image.
             Add("Graphics/Image/ItemIcon", 48, 48, (p, r) => { if (UI.CreateItemIcon(p, ExampleItem, r) == null) throw new InvalidOperationException("Item icon is not available."); });
-            Add("Graphics/Marker/Plain", 28, 28, (p, r) => UI.CreateMarker(p, UI.NativeActiveMarkerColor, r));
+            Add("Graphics/Marker/Plain", 28, 28, (p, r) => UI.CreateMarker(p, UI.NativeActiveMarkerColor, r, false));
             Add("Graphics/Marker/Outlined", 28, 28, (p, r) => UI.CreateMarker(p, UI.NativeActiveMarkerColor, r, true));
-            Add("Graphics/Marker/Muted", 28, 28, (p, r) => UI.CreateMarker(p, UI.NativeInactiveMarkerColor, r));
+            Add("Graphics/Marker/Muted", 28, 28, (p, r) => UI.CreateMarker(p, UI.NativeInactiveMarkerColor, r, false));
             Add("Graphics/Marker/MutedOutlined", 28, 28, (p, r) => UI.CreateMarker(p, UI.NativeInactiveMarkerColor, r, true));
             Add("Overlays/Dialog/Default", 400, 106, (p, r) => UI.CreateDialog(p, "Dialog", r));
             Add("Overlays/Dialog/LeftAligned", 400, 106, (p, r) => UI.CreateDialog(p, "Dialog", r, leftAlignedTitle: true));

@@ -65,6 +65,9 @@ namespace NorroLor.Tests
             Assert.False(File.Exists(Path.Combine(folder, "ExportErrors.txt")));
             Assert.Equal(samples.Select(s => s.File), File.ReadAllLines(Path.Combine(folder, "ExportComplete.txt")));
             Assert.Equal(samples.Count, Directory.GetFiles(folder, "*.png").Length);
+            byte[] Image(string file) => File.ReadAllBytes(Path.Combine(folder, file));
+            Assert.NotEqual(Image("graphics_marker_plain.png"), Image("graphics_marker_outlined.png"));
+            Assert.NotEqual(Image("graphics_marker_muted.png"), Image("graphics_marker_mutedoutlined.png"));
             foreach (var (file, width, height) in samples)
             {
                 var png = Png.Read(File.ReadAllBytes(Path.Combine(folder, file)));
