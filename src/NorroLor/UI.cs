@@ -870,10 +870,11 @@ namespace NorroLor
             private readonly float _listTop;
             /// <summary>
             /// Rows keyed by entry Key with ordinal comparison. Each tuple holds either an ItemRow
-            /// or a ValueRow, never both, and Root is the object to destroy.
+            /// or a ValueRow, never both, Root is the object to destroy and Label the label the
+            /// row was built with.
             /// </summary>
-            private readonly Dictionary<string, (GameObject Root, ItemRow Item, ValueRow Value)> _rows =
-                new Dictionary<string, (GameObject, ItemRow, ValueRow)>(StringComparer.Ordinal);
+            private readonly Dictionary<string, (GameObject Root, ItemRow Item, ValueRow Value, string Label)> _rows =
+                new Dictionary<string, (GameObject, ItemRow, ValueRow, string)>(StringComparer.Ordinal);
             public Transform Rows => _scroll.content;
 
             /// <summary>
@@ -981,11 +982,11 @@ namespace NorroLor
                         {
                             ValueRow valueRow = UI.CreateValueRowHandle(_scroll.content, entry.Label,
                                 entry.Value, ConfirmationRowRect(index, RowWidth), size: 17, tooltip: entry.Tooltip);
-                            return (valueRow.Root, null, valueRow);
+                            return (valueRow.Root, null, valueRow, entry.Label);
                         }
                         ItemRow item = UI.CreateConfirmationRow(_scroll.content, index, entry.Prefab,
                             entry.Label, entry.Value, entry.Icon, RowWidth);
-                        return (item.Root, item, null);
+                        return (item.Root, item, null, entry.Label);
                     },
                     (row, entry, index) =>
                     {
@@ -995,13 +996,13 @@ namespace NorroLor
                             row.Value.Set(entry.Value, bounds, 17, entry.Tooltip);
                             return;
                         }
-                        // Item rows are moved to their new index slot, and only the quantity and
-                        // label are refreshed; icons stay as created.
+                        // Item rows are moved to their new index slot, and only the quantity is
+                        // refreshed; icons stay as created. A changed label rebuilds the row, so
+                        // FitText fits the new name.
                         NativeUI.SetRect(row.Root, bounds);
                         row.Item.SetQuantity(entry.Value);
-                        if (row.Item.Name.text != entry.Label) row.Item.Name.text = entry.Label;
                     },
-                    row => row.Root);
+                    row => row.Root, (row, entry) => row.Item == null || row.Label == entry.Label);
                 if (_cancel != null) NativeUI.SetRect(_cancel.gameObject,
                     UI.DialogActionBounds(_width, dialogHeight, false));
                 // With no cancel button the confirm button takes the single centred 240 px slot.
@@ -1559,8 +1560,9 @@ namespace NorroLor
             /// <summary>
             /// The maximum is raised to the minimum if needed, and the value is clamped. The field
             /// text is rewritten when forced, when the field is unfocused, when disabled, or when
-            /// its current text parses outside the range. An in-range entry still being typed is
-            /// left alone. For example, in 0..50, typing "70" is replaced by "50".
+            /// its current text parses to a number that more digits cannot bring into the range.
+            /// An entry still being typed is left alone. For example, in 0..50, typing "70" is
+            /// replaced by "50", while in 5..50 a typed "3" stays so that "35" can follow.
             /// </summary>
             public void Set(int value, int minimum, int maximum, bool enabled, bool forceText = false)
             {
@@ -1572,7 +1574,7 @@ namespace NorroLor
                 _requestedEnabled = enabled;
                 _enabled = enabled && _maximum > _minimum;
                 bool clearIncompleteEntry = int.TryParse(Field.text, out int entered) &&
-                    (entered < _minimum || entered > _maximum);
+                    (entered < Math.Min(_minimum, 0) || entered > Math.Max(_maximum, 0));
                 if (forceText || !Field.isFocused || clearIncompleteEntry || !_enabled)
                     Field.SetTextWithoutNotify(_value.ToString());
                 Field.interactable = _enabled;

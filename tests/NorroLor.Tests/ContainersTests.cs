@@ -339,6 +339,10 @@ namespace NorroLor.Tests
             Engine.Step();
             Assert.Equal(2, list.Rows.childCount);
             Assert.Equal(World(parent).center.y, World(list.Content).center.y, 2);
+            // A longer label rebuilds the row, so its name is fitted to the column again.
+            list.Set(new[] { new UI.ConfirmationEntry("k0", "An item whose name is far too long", "0") }, true);
+            Assert.Contains(All<Text>(list.Rows), text => text.text.EndsWith("…"));
+            Assert.DoesNotContain(All<Text>(list.Rows), text => text.text == "An item whose name is far too long");
         }
 
         [Fact]

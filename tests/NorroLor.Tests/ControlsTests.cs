@@ -335,6 +335,9 @@ namespace NorroLor.Tests
             Input.inputString = "\n";
             Engine.Step();
             Assert.Equal("5", quantity.Field.text);
+            // A first digit under the minimum can still begin a number in range.
+            Type(quantity.Field, "35\n");
+            Assert.Equal(("35", 35, 35), (quantity.Field.text, quantity.Value, reported.Last()));
             Type(quantity.Field, "-");
             quantity.SetEnabled(false);
             Assert.Equal(("5", false, false), (quantity.Field.text, quantity.Field.interactable, quantity.Plus.interactable));
@@ -373,6 +376,7 @@ namespace NorroLor.Tests
             slider.SetRange(5, 5, 5);
             Assert.Equal((6f, 5, false), (slider.Slider.maxValue, slider.Value, slider.Slider.interactable));
             Assert.Empty(reported);
+            Assert.Equal(0.5f, UI.CreateSignedSlider(TestGame.Panel(), null, 0, -100, 100, new Rect(0f, 0f, 200f, 30f)).Slider.handleRect.anchorMin.x);
         }
 
         [Fact]

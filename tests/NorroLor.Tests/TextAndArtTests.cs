@@ -283,6 +283,14 @@ namespace NorroLor.Tests
             Engine.Step();
             Assert.True(hint.Tip == null);
 
+            // On a window page, which hangs from its top centre, the tip still opens at its target.
+            var window = new NativeUI.Window(340f, 200f, 40f);
+            window.Show(true, "W", new Vector2(380f, 260f));
+            Image onPage = NativeUI.CreateImage(window.MountPage(), Color.white, new Rect(150f, 100f, 30f, 20f));
+            HoverHint pageHint = UI.CreateRoundedTooltip(onPage.gameObject, onPage.transform.parent, "Tip", new Rect(0f, 0f, 100f, 36f), onPage.rectTransform);
+            Enter(onPage.gameObject);
+            Assert.Equal(new Vector2(150f, -100f + 3f + 36f), pageHint.Tip.GetComponent<RectTransform>().anchoredPosition);
+
             GameWorld.UnloadWorld();
             Assert.Null(NativeUI.CreateTooltip(native.gameObject, "Gone"));
         }

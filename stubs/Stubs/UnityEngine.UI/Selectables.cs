@@ -194,9 +194,10 @@ namespace UnityEngine.UI
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         public class SliderEvent : UnityEvent<float> { }
         private float _minValue, _maxValue = 1f, _value;
+        private RectTransform _handleRect;
         public Direction direction { get; set; }
         public bool wholeNumbers { get; set; }
-        public RectTransform handleRect { get; set; }
+        public RectTransform handleRect { get => _handleRect; set { _handleRect = value; UpdateVisuals(); } }
         public RectTransform fillRect { get; set; }
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
