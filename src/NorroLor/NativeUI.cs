@@ -29,37 +29,37 @@ namespace NorroLor
         public static void SetRect(GameObject element, Rect rect)
         {
             var target = element.GetComponent<RectTransform>();
-            var first = new Vector2(0f, 1f);
-            var second = new Vector2(rect.x, -rect.y);
-            var third = new Vector2(rect.width, rect.height);
-            if (target.anchorMin != first)
+            var topLeft = new Vector2(0f, 1f);
+            var position = new Vector2(rect.x, -rect.y);
+            var size = new Vector2(rect.width, rect.height);
+            if (target.anchorMin != topLeft)
             {
-                target.anchorMin = first;
+                target.anchorMin = topLeft;
             }
-            if (target.anchorMax != first)
+            if (target.anchorMax != topLeft)
             {
-                target.anchorMax = first;
+                target.anchorMax = topLeft;
             }
-            if (target.pivot != first)
+            if (target.pivot != topLeft)
             {
-                target.pivot = first;
+                target.pivot = topLeft;
             }
-            if (target.anchoredPosition != second)
+            if (target.anchoredPosition != position)
             {
-                target.anchoredPosition = second;
+                target.anchoredPosition = position;
             }
-            if (target.sizeDelta != third)
+            if (target.sizeDelta != size)
             {
-                target.sizeDelta = third;
+                target.sizeDelta = size;
             }
         }
 
         public static void AddDivider(Transform parent, float x, float y, float width)
         {
-            var native = GUIManager.Instance.GetSprite("panel_separator");
+            var separator = GUIManager.Instance.GetSprite("panel_separator");
             // When the separator sprite cannot be found, the same 1.5-unit strip is drawn with
             // CreateImage and UI.NativeGoldBorder instead.
-            if (native == null)
+            if (separator == null)
             {
                 CreateImage(parent, UI.NativeGoldBorder, new Rect(x, y, width, 1.5f));
                 return;
@@ -67,7 +67,7 @@ namespace NorroLor
 
             var line = CreatePanel(parent, new Rect(x, y, width, 1.5f), false);
             var image = line.AddComponent<Image>();
-            image.sprite = native;
+            image.sprite = separator;
             image.type = Image.Type.Simple;
             image.color = Color.white;
             image.raycastTarget = false;
@@ -455,10 +455,10 @@ namespace NorroLor
                 maxScale,
                 parent.rect.width / (target.rect.width + pad.x),
                 parent.rect.height / (target.rect.height + pad.y));
-            var vector = Vector3.one * scale;
-            if (target.localScale != vector)
+            var uniformScale = Vector3.one * scale;
+            if (target.localScale != uniformScale)
             {
-                target.localScale = vector;
+                target.localScale = uniformScale;
             }
         }
 
@@ -490,12 +490,8 @@ namespace NorroLor
 
         public sealed class Window
         {
-            /// <summary>
-            /// Tuple items per page key: Item1 build, Item2 refresh, Item3 clear, Item4 size, Item5
-            /// tick, Item6 frame, Item7 availability.
-            /// </summary>
-            private readonly Dictionary<int, Tuple<Action<Transform>, Action, Action, Func<Vector2>, Action, Action, Func<int>>> _pages =
-                new Dictionary<int, Tuple<Action<Transform>, Action, Action, Func<Vector2>, Action, Action, Func<int>>>();
+            private readonly Dictionary<int, (Action<Transform> Build, Action Refresh, Action Clear, Func<Vector2> Size, Action Tick, Action Frame, Func<int> Availability)> _pages =
+                new Dictionary<int, (Action<Transform> Build, Action Refresh, Action Clear, Func<Vector2> Size, Action Tick, Action Frame, Func<int> Availability)>();
             public GameObject Root;
             public GameObject Page;
             public GameObject Overlay;
@@ -546,7 +542,7 @@ namespace NorroLor
             public void RegisterPage(int key, Action<Transform> build, Action refresh, Action clear, Func<Vector2> size, Action tick = null, Action frame = null, Func<int> availability = null)
             {
                 // Dictionary.Add throws when the same key is registered twice.
-                _pages.Add(key, Tuple.Create(build, refresh, clear, size, tick, frame, availability));
+                _pages.Add(key, (build, refresh, clear, size, tick, frame, availability));
             }
 
             public void InvalidatePage()
@@ -562,7 +558,7 @@ namespace NorroLor
             public Vector2 PageSize(int key)
             {
                 // Throws for a key that was never registered.
-                return _pages[key].Item4();
+                return _pages[key].Size();
             }
 
             public void RefreshPage(int key, string identity, int variant, bool ready)
@@ -576,7 +572,7 @@ namespace NorroLor
                     // Page object, and the new page's build callback fills it. The refresh
                     // callback runs only on the no-rebuild path, and only when ready is true.
                     ClearActivePage();
-                    page.Item1(MountPage());
+                    page.Build(MountPage());
                     _activePage = key;
                     _pageIdentity = identity;
                     _pageVariant = variant;
@@ -584,7 +580,7 @@ namespace NorroLor
                 }
                 else if (ready)
                 {
-                    page.Item2?.Invoke();
+                    page.Refresh?.Invoke();
                 }
             }
 
@@ -594,7 +590,7 @@ namespace NorroLor
                 {
                     // Calls the clear callback of the page that was active, not the one about to
                     // be built.
-                    _pages[_activePage.Value].Item3?.Invoke();
+                    _pages[_activePage.Value].Clear?.Invoke();
                 }
 
                 _activePage = null;
@@ -604,7 +600,7 @@ namespace NorroLor
             {
                 if (_activePage.HasValue)
                 {
-                    _pages[_activePage.Value].Item6?.Invoke();
+                    _pages[_activePage.Value].Frame?.Invoke();
                 }
             }
 
@@ -621,7 +617,7 @@ namespace NorroLor
                 _nextTick = Time.unscaledTime + interval;
                 if (_activePage.HasValue)
                 {
-                    _pages[_activePage.Value].Item5?.Invoke();
+                    _pages[_activePage.Value].Tick?.Invoke();
                 }
                 return true;
             }
@@ -631,7 +627,7 @@ namespace NorroLor
                 // Pages without an availability callback count as 0, and so does having no active
                 // page. A change is reported once; the next call with the same value returns
                 // false.
-                var availability = _activePage.HasValue ? _pages[_activePage.Value].Item7?.Invoke() ?? 0 : 0;
+                var availability = _activePage.HasValue ? _pages[_activePage.Value].Availability?.Invoke() ?? 0 : 0;
                 var changed = availability != _availability;
                 _availability = availability;
                 return changed;
