@@ -8,8 +8,6 @@
  * and while those are set they suppress or replace the game's input, camera, cursor and menu
  * updates.
  */
-using BepInEx;
-using BepInEx.Bootstrap;
 using HarmonyLib;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -18,14 +16,14 @@ using UObject = UnityEngine.Object;
 
 namespace NorroLor
 {
-    public sealed class ButtonCaptionStyle : UnityEngine.MonoBehaviour { public Color EnabledColor; }
+    public sealed class ButtonCaptionStyle : MonoBehaviour { public Color EnabledColor; }
     /// <summary>
     /// A left press on an interactable Button arms the repeat. After 0.35 s of holding, Action
     /// fires every 0.075 s of unscaled time, so a 0.5 s hold fires at 0.35, 0.425 and 0.5. Release,
     /// exit or disable stops it. Click invokes Action only when no repeat fired and then clears the
     /// flag, so a long hold does not end with one more call.
     /// </summary>
-    public sealed class NativeRepeatButton : UnityEngine.MonoBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerExitHandler
+    public sealed class NativeRepeatButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerExitHandler
     { public Button Button; public System.Action Action; bool _held, _repeated; float _next; public void OnPointerDown(PointerEventData eventData) { if (eventData.button!=PointerEventData.InputButton.Left || Button==null || !Button.interactable) return; _held=true; _repeated=false; _next=Time.unscaledTime+0.35f; } public void OnPointerUp(PointerEventData data){ _held=false; } public void OnPointerExit(PointerEventData data){ _held=false; } void OnDisable(){ _held=false; _repeated=false; } void Update(){ if(!_held) return; if(!Input.GetMouseButton(0) || Button==null || !Button.interactable){ _held=false; return; } if(Time.unscaledTime<_next) return; _repeated=true; _next+=0.075f; Action?.Invoke(); } public void Click(){ if(!_repeated) Action?.Invoke(); _repeated=false; } }
     
 /// <summary>
@@ -94,7 +92,7 @@ public sealed class NativeSortTriangle : MaskableGraphic
 /// Recolors a marker face and caption for hover. Hover counts only when the attached Button exists
 /// and is interactable, and a non-interactable button gets UI.NativeDisabledText on its caption.
 /// </summary>
-public sealed class NativeInfoButtonVisual : UnityEngine.MonoBehaviour,IPointerEnterHandler,IPointerExitHandler
+public sealed class NativeInfoButtonVisual : MonoBehaviour,IPointerEnterHandler,IPointerExitHandler
 {
  public NativeMarkerGraphic Face; public Text Caption; static readonly Color FaceIdle=new Color(.31f,.25f,.17f,1),FaceHover=new Color(.96f,.71f,.30f,1),TrackColor=new Color(.16f,.14f,.12f,1),RimIdle=new Color(.76f,.61f,.29f,1),RimHover=new Color(.94f,.72f,.32f,1),TextIdle=new Color(.88f,.85f,.78f,1),TextHover=Color.white;
  bool _hover;
@@ -112,7 +110,7 @@ public sealed class NativeInfoButtonVisual : UnityEngine.MonoBehaviour,IPointerE
 /// in white and Display is hidden. Otherwise the field text is cleared to transparent and Display
 /// shows the formatted value.
 /// </summary>
-public sealed class NativeSignedInputDisplay : UnityEngine.MonoBehaviour
+public sealed class NativeSignedInputDisplay : MonoBehaviour
 {
  /// <summary>
  /// _editing starts null so the first frame always applies the focus state.
@@ -199,17 +197,17 @@ public sealed class ScrollView : ScrollRect
  /// </summary>
  public int LayoutRows<T>(System.Collections.Generic.IEnumerable<T> rows,System.Func<T,GameObject> root,System.Func<T,bool> visible,Rect first,float pitch)
  {
- int visible_rows=0;
+ int visibleRows=0;
  foreach(var row in rows)
  {
   var card=root(row);
   if(card==null)continue;
   bool show=visible(row);
   card.SetActive(show);
-  if(show)NativeUI.SetRect(card,new Rect(first.x,first.y+visible_rows++*pitch,first.width,first.height));
+  if(show)NativeUI.SetRect(card,new Rect(first.x,first.y+visibleRows++*pitch,first.width,first.height));
  }
- SetContentHeight(visible_rows*pitch+4f);
- return visible_rows;
+ SetContentHeight(visibleRows*pitch+4f);
+ return visibleRows;
  }
  public bool SnapToChildRows { get; set; }
  public float WheelStep { get; set; } = RowHeight;
@@ -312,7 +310,7 @@ public sealed class ScrollView : ScrollRect
     /// begins. The tip hides on end of drag, release, a release detected in LateUpdate, or disable,
     /// and is destroyed along with this component.
     /// </summary>
-    public sealed class NativeSliderFeedback : UnityEngine.MonoBehaviour, IPointerDownHandler, IBeginDragHandler, IEndDragHandler, IPointerUpHandler
+    public sealed class NativeSliderFeedback : MonoBehaviour, IPointerDownHandler, IBeginDragHandler, IEndDragHandler, IPointerUpHandler
  { public Slider Slider; public NativeMarkerGraphic Face; public RectTransform Tip; public Text Caption; public System.Func<int,string> FormatCaption; public Color Idle,Pressed; bool _held; public void OnPointerDown(PointerEventData eventData){ if(eventData.button!=PointerEventData.InputButton.Left || Slider==null || !Slider.interactable)return; _held=true; Tip.SetAsLastSibling(); Tip.gameObject.SetActive(true); Refresh(); } public void OnBeginDrag(PointerEventData eventData){ if(_held && eventData.button==PointerEventData.InputButton.Left && Slider!=null && Slider.interactable)SetRim(Pressed); } public void OnEndDrag(PointerEventData eventData){ Clear(); } public void OnPointerUp(PointerEventData eventData){ Clear(); } void OnDisable(){ Clear(); } void OnDestroy(){ if(Tip!=null)UObject.Destroy(Tip.gameObject); } void LateUpdate(){ if(!_held)return; if(!Input.GetMouseButton(0) || Slider==null || !Slider.interactable){ Clear(); return; } Refresh(); } void Refresh(){ if(Tip==null || Slider==null || Slider.handleRect==null)return; int value=Mathf.RoundToInt(Slider.value); Caption.text=FormatCaption!=null?FormatCaption(value):value.ToString(); Tip.sizeDelta=new Vector2(Mathf.Ceil(Caption.preferredWidth)+12f,Tip.sizeDelta.y); Caption.rectTransform.sizeDelta=new Vector2(Tip.sizeDelta.x-6f,Tip.sizeDelta.y);
             var parent=Tip.parent as RectTransform;
             // The handle's centre is converted into the tip parent's space.
@@ -331,12 +329,12 @@ public sealed class ScrollView : ScrollRect
  /// parent's top-left corner, where the tip is placed from. x keeps 8 px margins. y is the anchor
  /// plus 3 px plus the tip height, clamped between -parentHeight + tipHeight and 0.
  /// </summary>
- public sealed class HoverHint : UnityEngine.MonoBehaviour, IPointerEnterHandler, IPointerExitHandler { public GameObject Tip; public RectTransform Anchor; public Text Label; public void SetText(string caption) { Label.text = caption; } public void SetFont(Font font) { UI.SetTextFont(Label, font); } void PositionTip() { if (Anchor == null || Tip == null) return; var rect = Tip.GetComponent<RectTransform>(); var parent = rect.parent as RectTransform; if (parent == null) return; Vector3 anchor = parent.InverseTransformPoint(Anchor.TransformPoint(Vector3.zero)) - new Vector3(parent.rect.xMin, parent.rect.yMax, 0f); float x = Mathf.Clamp(anchor.x, 8f, Mathf.Max(8f, parent.rect.width - rect.rect.width - 8f)); float y = Mathf.Clamp(anchor.y + 3f + rect.rect.height, -parent.rect.height + rect.rect.height, 0f); rect.anchoredPosition = new Vector2(x, y); } void LateUpdate() { if (Tip != null && Tip.activeSelf) PositionTip(); } public void OnPointerEnter(PointerEventData eventData) { if (Tip != null) { PositionTip(); Tip.transform.SetAsLastSibling(); Tip.SetActive(true); } } public void OnPointerExit(PointerEventData eventData) { if (Tip != null) Tip.SetActive(false); } void OnDisable() { if (Tip != null) Tip.SetActive(false); } void OnDestroy() { if (Tip != null) UObject.Destroy(Tip); } }
+ public sealed class HoverHint : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler { public GameObject Tip; public RectTransform Anchor; public Text Label; public void SetText(string caption) { Label.text = caption; } public void SetFont(Font font) { UI.SetTextFont(Label, font); } void PositionTip() { if (Anchor == null || Tip == null) return; var rect = Tip.GetComponent<RectTransform>(); var parent = rect.parent as RectTransform; if (parent == null) return; Vector3 anchor = parent.InverseTransformPoint(Anchor.TransformPoint(Vector3.zero)) - new Vector3(parent.rect.xMin, parent.rect.yMax, 0f); float x = Mathf.Clamp(anchor.x, 8f, Mathf.Max(8f, parent.rect.width - rect.rect.width - 8f)); float y = Mathf.Clamp(anchor.y + 3f + rect.rect.height, -parent.rect.height + rect.rect.height, 0f); rect.anchoredPosition = new Vector2(x, y); } void LateUpdate() { if (Tip != null && Tip.activeSelf) PositionTip(); } public void OnPointerEnter(PointerEventData eventData) { if (Tip != null) { PositionTip(); Tip.transform.SetAsLastSibling(); Tip.SetActive(true); } } public void OnPointerExit(PointerEventData eventData) { if (Tip != null) Tip.SetActive(false); } void OnDisable() { if (Tip != null) Tip.SetActive(false); } void OnDestroy() { if (Tip != null) UObject.Destroy(Tip); } }
  /// <summary>
  /// The sine wave runs from 0 to 1 at Speed cycles per unscaled second: 1.6 gives a 0.625 s period.
  /// ApplyAt sets the colour for any given time.
  /// </summary>
- public sealed class NativePulseGraphic : UnityEngine.MonoBehaviour{ public Graphic Target; public Color BaseColor=Color.white,PulseColor=Color.white; public float Speed=1.6f; void Update(){ApplyAt(Time.unscaledTime);} public void ApplyAt(float time){if(Target==null)return;float wave=(Mathf.Sin(time*Speed*Mathf.PI*2)+1)*.5f;Target.color=Color.Lerp(BaseColor,PulseColor,wave);} }
+ public sealed class NativePulseGraphic : MonoBehaviour{ public Graphic Target; public Color BaseColor=Color.white,PulseColor=Color.white; public float Speed=1.6f; void Update(){ApplyAt(Time.unscaledTime);} public void ApplyAt(float time){if(Target==null)return;float wave=(Mathf.Sin(time*Speed*Mathf.PI*2)+1)*.5f;Target.color=Color.Lerp(BaseColor,PulseColor,wave);} }
  /// <summary>
  /// The original method still runs, but its result is replaced with false while UI.WindowOpen is
  /// set.
