@@ -13,12 +13,9 @@ using Jotunn.Managers;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using HarmonyLib;
-using BepInEx;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using UnityEngine.Events;
 using TMPro;
 
 
