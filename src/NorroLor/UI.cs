@@ -330,11 +330,10 @@ namespace NorroLor
                 for (int index = 0; index < pixels.Length; index++)
                 {
                     Color pixel = pixels[index];
-                    // Brightness is clamp01(0.36 + 1.5 × grayscale), using NativeBorderWidth as
-                    // the factor. For example, grayscale 0.2 gives 0.66, and any grayscale of
-                    // about 0.427 or more saturates to full tint. The original alpha is kept so
-                    // the shape of the artwork survives.
-                    float glow = Mathf.Clamp01(0.36f + NativeBorderWidth * pixel.grayscale);
+                    // Brightness is clamp01(0.36 + 1.5 × grayscale). For example, grayscale 0.2
+                    // gives 0.66, and any grayscale of about 0.427 or more saturates to full
+                    // tint. The original alpha is kept so the shape of the artwork survives.
+                    float glow = Mathf.Clamp01(0.36f + 1.5f * pixel.grayscale);
                     pixels[index] = new Color(tint.r * glow, tint.g * glow, tint.b * glow, pixel.a);
                 }
                 return true;
@@ -772,7 +771,7 @@ namespace NorroLor
         /// With a shade, the shade panel becomes the parent and rect is shifted into its local
         /// space. For example, a shade at (−100, −50) moves a rect at (200, 100) to (300, 150). A
         /// centred title spans the width minus 40 and gets a divider under it. A left-aligned title
-        /// stops 280 px short of the right edge and has no divider.
+        /// stops 260 px short of the right edge and has no divider.
         /// </summary>
         public static Dialog CreateDialog(Transform parent, string title, Rect rect, Rect? shade,
             bool leftAlignedTitle, Font font, float backgroundOpacity)
@@ -795,7 +794,7 @@ namespace NorroLor
             NativeUI.SetRect(panel, rect);
             NativeUI.CreateWindowBackground(panel.transform, rect.width, rect.height, backgroundOpacity);
             Text heading = NativeUI.CreateText(panel.transform, title, new Rect(20f, 9f,
-                rect.width - (leftAlignedTitle ? 280f : NativeDialogButtonHeight), 49f), 25,
+                rect.width - (leftAlignedTitle ? 280f : 40f), 49f), 25,
                 font ?? NativeUI.NativeHeadingFont(), NativeHeadingColor,
                 leftAlignedTitle ? TextAnchor.MiddleLeft : TextAnchor.MiddleCenter);
             if (!leftAlignedTitle) NativeUI.AddDivider(panel.transform, 22f, 53f, rect.width - 44f);
@@ -1339,15 +1338,15 @@ namespace NorroLor
             // them, so the corners are not drawn twice.
             Color colour = NativeGoldBorder;
             StretchOutline(NativeUI.CreateImage(panel.transform, colour, new Rect()).rectTransform,
-                new Vector2(0f, 1f), Vector2.one, new Vector2(0f, -1.5f), Vector2.zero);
+                new Vector2(0f, 1f), Vector2.one, new Vector2(0f, -NativeBorderWidth), Vector2.zero);
             StretchOutline(NativeUI.CreateImage(panel.transform, colour, new Rect()).rectTransform,
                 Vector2.zero, new Vector2(1f, 0f), Vector2.zero, new Vector2(0f, NativeBorderWidth));
             StretchOutline(NativeUI.CreateImage(panel.transform, colour, new Rect()).rectTransform,
                 Vector2.zero, new Vector2(0f, 1f), new Vector2(0f, NativeBorderWidth),
-                new Vector2(NativeBorderWidth, -1.5f));
+                new Vector2(NativeBorderWidth, -NativeBorderWidth));
             StretchOutline(NativeUI.CreateImage(panel.transform, colour, new Rect()).rectTransform,
-                new Vector2(1f, 0f), Vector2.one, new Vector2(-1.5f, NativeBorderWidth),
-                new Vector2(0f, -1.5f));
+                new Vector2(1f, 0f), Vector2.one, new Vector2(-NativeBorderWidth, NativeBorderWidth),
+                new Vector2(0f, -NativeBorderWidth));
             return panel;
         }
 
@@ -1599,15 +1598,15 @@ namespace NorroLor
                 amount.fontSize = Stock.fontSize = 16;
                 amount.resizeTextMinSize = Stock.resizeTextMinSize = 14;
                 amount.resizeTextMaxSize = Stock.resizeTextMaxSize = 16;
-                float available = Mathf.Max(2f, width - SliderTrackHeight - 4f);
-                float denominatorWidth = Mathf.Max(SliderTrackHeight,
+                float available = Mathf.Max(2f, width - 10f - 4f);
+                float amountWidth = Mathf.Max(10f,
                     Mathf.Max(Measure(amount, _minimum.ToString()), Measure(amount, _maximum.ToString())) + 4f);
-                float stockWidth = Mathf.Max(SliderTrackHeight,
-                    Measure(Stock, Stock.text) + SliderFrameInset * 2f);
-                if (denominatorWidth + stockWidth > available)
+                float stockWidth = Mathf.Max(10f,
+                    Measure(Stock, Stock.text) + 4f);
+                if (amountWidth + stockWidth > available)
                 {
-                    float fit = available / (denominatorWidth + stockWidth);
-                    denominatorWidth *= fit;
+                    float fit = available / (amountWidth + stockWidth);
+                    amountWidth *= fit;
                     stockWidth *= fit;
                     int fitted = Mathf.Max(8, Mathf.FloorToInt(16f * fit));
                     amount.fontSize = Stock.fontSize = fitted;
@@ -1616,13 +1615,13 @@ namespace NorroLor
                 }
                 // For example, a 100 px field with a 30 px amount and a 34 px stock gives left =
                 // (100 − 30 − 10 − 34) / 2 = 13.
-                float left = (width - denominatorWidth - SliderTrackHeight - stockWidth) * 0.5f;
-                NativeUI.SetRect(amount.gameObject, new Rect(left, 0f, denominatorWidth, height));
+                float left = (width - amountWidth - 10f - stockWidth) * 0.5f;
+                NativeUI.SetRect(amount.gameObject, new Rect(left, 0f, amountWidth, height));
                 if (Field.placeholder != null) NativeUI.SetRect(Field.placeholder.gameObject,
-                    new Rect(left, 0f, denominatorWidth, height));
-                NativeUI.SetRect(Slash.gameObject, new Rect(left + denominatorWidth, 0f,
-                    SliderTrackHeight, height));
-                NativeUI.SetRect(Stock.gameObject, new Rect(left + denominatorWidth + SliderTrackHeight, 0f,
+                    new Rect(left, 0f, amountWidth, height));
+                NativeUI.SetRect(Slash.gameObject, new Rect(left + amountWidth, 0f,
+                    10f, height));
+                NativeUI.SetRect(Stock.gameObject, new Rect(left + amountWidth + 10f, 0f,
                     stockWidth, height));
                 Field.ForceLabelUpdate();
             }
@@ -1725,7 +1724,7 @@ namespace NorroLor
                     new Rect(29f, 0f, 8f, NativeItemIconSize),
                     14, font, Color.white, TextAnchor.MiddleCenter);
                 stepper.Stock = NativeUI.CreateText(fieldRoot.transform, maximum.ToString("N0"),
-                    new Rect(38f, 0f, fieldWidth - NativeDialogButtonHeight, NativeItemIconSize), 16, font);
+                    new Rect(38f, 0f, fieldWidth - 40f, NativeItemIconSize), 16, font);
             }
             else
             {
@@ -1917,7 +1916,7 @@ namespace NorroLor
             bool compact = rect.width < 330f;
             float quantityWidth = compact ? 110f : 136f;
             float quantityLeft = rect.width - quantityWidth - rightPadding;
-            float textLeft = leftPadding + NativeDialogButtonHeight;
+            float textLeft = leftPadding + 40f;
             float textWidth = Mathf.Max(1f, quantityLeft - textLeft - (compact ? 5f : 3f));
             // Inside a scroll list, tooltips are parented to the list's parent so the list mask
             // does not clip them.
@@ -1941,9 +1940,9 @@ namespace NorroLor
             string value, Sprite icon = null, float width = ConfirmationRowWidth)
         {
             ItemRow row = UI.CreateItemRowHandle(rows, prefab, label, value, UI.ConfirmationRowRect(index, width),
-                leftPadding: 12f, rightPadding: 20f);
+                leftPadding: ConfirmationLeftPadding, rightPadding: ConfirmationRightPadding);
             if (icon != null)
-                NativeUI.CreateImage(row.Content, icon, new Rect(12f, 2f,
+                NativeUI.CreateImage(row.Content, icon, new Rect(ConfirmationLeftPadding, 2f,
                     NativeItemIconSize, NativeItemIconSize));
             Text quantity = row.Quantity;
             if (quantity == null) return row;
@@ -1970,8 +1969,8 @@ namespace NorroLor
         /// </summary>
         private static Rect ConfirmationBounds(Transform root, float width, float height)
         {
-            RectTransform parent = (RectTransform)root.transform;
-            return new Rect((parent.sizeDelta.x - width) / 2f, 0f, width, height);
+            RectTransform rootRect = (RectTransform)root;
+            return new Rect((rootRect.sizeDelta.x - width) / 2f, 0f, width, height);
         }
 
         /// <summary>
@@ -1983,7 +1982,7 @@ namespace NorroLor
         {
             float actionWidth = single ? 240f : (width - 3f * NativeModalPadding) / 2f;
             float left = single ? (width - actionWidth) / 2f
-                : confirm ? NativeDialogButtonHeight + actionWidth : 20f;
+                : confirm ? 2f * NativeModalPadding + actionWidth : NativeModalPadding;
             return new Rect(left, height - NativeDialogBottomPadding - NativeDialogButtonHeight,
                 actionWidth, NativeDialogButtonHeight);
         }
@@ -2147,10 +2146,10 @@ namespace NorroLor
                 float rightBoundary = right;
                 // A "→" in the value splits it into an old part drawn grey in Current and a new
                 // part in Next. Without one, only Next is shown.
-                int transition = value.IndexOf("→", StringComparison.Ordinal);
+                int arrowIndex = value.IndexOf("→", StringComparison.Ordinal);
                 Next.gameObject.SetActive(value.Length > 0);
-                Current.gameObject.SetActive(transition >= 0);
-                Arrow.gameObject.SetActive(transition >= 0);
+                Current.gameObject.SetActive(arrowIndex >= 0);
+                Arrow.gameObject.SetActive(arrowIndex >= 0);
                 if (value.Length > 0)
                 {
                     // Layout runs from the right. For example, with a right edge at 286 and value
@@ -2158,22 +2157,22 @@ namespace NorroLor
                     // 214, the arrowRight point 72 px left of the edge, so a 20 px "10" starts at
                     // 194. An 18 px arrow is centred between 214 and 266, at x 231. The label then
                     // ends 10 px before Current.
-                    Next.text = transition < 0 ? value : value.Substring(transition + 1).Trim();
+                    Next.text = arrowIndex < 0 ? value : value.Substring(arrowIndex + 1).Trim();
                     float nextWidth = ValueTextWidth(Next);
                     float nextRight = right - nextWidth;
                     NativeUI.SetRect(Next.gameObject, new Rect(nextRight - 4f, 0f, nextWidth + 4f, height));
-                    rightBoundary = nextRight - SliderTrackHeight;
-                    if (transition >= 0)
+                    rightBoundary = nextRight - 10f;
+                    if (arrowIndex >= 0)
                     {
                         float arrowRight = right - 72f;
-                        Current.text = value.Substring(0, transition).Trim();
+                        Current.text = value.Substring(0, arrowIndex).Trim();
                         float currentWidth = ValueTextWidth(Current);
                         float currentRight = arrowRight - currentWidth;
                         NativeUI.SetRect(Current.gameObject, new Rect(currentRight - 4f, 0f, currentWidth + 4f, height));
                         float arrowWidth = ValueTextWidth(Arrow) + 4f;
                         NativeUI.SetRect(Arrow.gameObject, new Rect((arrowRight + nextRight - arrowWidth) * 0.5f,
                             0f, arrowWidth, height));
-                        rightBoundary = currentRight - SliderTrackHeight;
+                        rightBoundary = currentRight - 10f;
                     }
                 }
                 // The label gets everything left of the values, at least 1 px.
@@ -2948,7 +2947,7 @@ namespace NorroLor
         /// </summary>
         public sealed class Table<TKey>
         {
-            private const float RowHeight = NativeMarkerPitch;
+            private const float RowHeight = 33f;
             /// <summary>
             /// Rows are 33 px high on a 35 px pitch, leaving a 2 px band for the horizontal grid
             /// lines.
@@ -3272,7 +3271,7 @@ namespace NorroLor
                 new Rect(47f, 0f, rect.width - 105f, rect.height),
                 17, font, value ? NativeDisabledText : Color.white, TextAnchor.MiddleLeft);
             NativeMarkerGraphic marker = CreateMarker(root, value ? NativeHeadingColor : NativeInactiveMarkerColor,
-                new Rect(rect.width - 39f + NativeBorderWidth,
+                new Rect(rect.width - 37.5f,
                     (rect.height - NativeMarkerSize) / 2f, NativeMarkerSize, NativeMarkerSize));
             var control = new Checkmark { Root = root.gameObject, Label = text, Marker = marker, Strike = StrikeText(text) };
             control.Set(value);
@@ -3341,7 +3340,7 @@ namespace NorroLor
             if (NativeUI.CreateTooltip(label.gameObject, full) != null) return;
             float tipWidth = Mathf.Clamp(originalWidth + 18f, 120f, 440f);
             CreateRoundedTooltip(label.gameObject, panel, full,
-                new Rect(8f, NativeDialogButtonHeight, tipWidth, 36f),
+                new Rect(8f, 40f, tipWidth, 36f),
                 label.rectTransform);
         }
 
