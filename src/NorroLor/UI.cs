@@ -223,10 +223,10 @@ namespace NorroLor
         /// lets recolour edit the pixel array in place. The result is wrapped in a new sprite with
         /// the source's pixels-per-unit. It returns null for a rotated packed sprite, an empty
         /// rect, a recolour that returns false, or any exception. An exception is logged through
-        /// fallback, a format string whose {0} receives the message.
+        /// warningFormat, a format string whose {0} receives the message.
         /// </summary>
         public static Sprite RecolourSprite(Sprite source, string name, Func<Color[], bool> recolour,
-            string fallback, bool preserveBorder = false)
+            string warningFormat, bool preserveBorder = false)
         {
             RenderTexture target = null;
             // Saved so the finally block can restore whatever render target was active before the
@@ -289,7 +289,7 @@ namespace NorroLor
             }
             catch (Exception error)
             {
-                UiLog.LogWarning(string.Format(fallback, error.Message));
+                UiLog.LogWarning(string.Format(warningFormat, error.Message));
                 return null;
             }
             finally
@@ -318,7 +318,7 @@ namespace NorroLor
         /// recolour gives null. The amber variant bakes in the progress colour. The neutral variant
         /// is white-tinted, so the Image colour set later decides its hue.
         /// </summary>
-        private static Sprite NativeAmberProgressSprite(Sprite source, bool neutral = false)
+        private static Sprite NativeProgressSprite(Sprite source, bool neutral = false)
         {
             if (source == null) return null;
             Dictionary<Sprite, Sprite> cache = neutral ? NativeNeutralProgressSprites : NativeAmberProgressSprites;
@@ -732,15 +732,15 @@ namespace NorroLor
         /// null, it falls back to a shared hint Text. That fallback re-evaluates text on each
         /// pointer enter and clears it on exit, and a null hint makes it do nothing.
         /// </summary>
-        public static void NativeMarkerTooltip(GameObject marker, Text tooltip, Func<string> text)
+        public static void NativeMarkerTooltip(GameObject marker, Text hint, Func<string> text)
         {
             if (NativeUI.CreateTooltip(marker, text()) != null) return;
             var trigger = marker.AddComponent<EventTrigger>();
             var enter = new EventTrigger.Entry { eventID = EventTriggerType.PointerEnter };
-            enter.callback.AddListener(_ => { if (tooltip != null) tooltip.text = text(); });
+            enter.callback.AddListener(_ => { if (hint != null) hint.text = text(); });
             trigger.triggers.Add(enter);
             var exit = new EventTrigger.Entry { eventID = EventTriggerType.PointerExit };
-            exit.callback.AddListener(_ => { if (tooltip != null) tooltip.text = ""; });
+            exit.callback.AddListener(_ => { if (hint != null) hint.text = ""; });
             trigger.triggers.Add(exit);
         }
 
@@ -813,7 +813,7 @@ namespace NorroLor
             bool leftAlignedTitle, float backgroundOpacity)
         {
             rect = WindowDialogBounds(root, rect);
-            Rect? shade = shaded ? WindowDialogShade(root) : (Rect?)null;
+            Rect? shade = shaded ? WindowDialogShade(root) : null;
             return CreateDialog(root, title, rect, shade, leftAlignedTitle, null, backgroundOpacity).Content;
         }
 
@@ -1052,9 +1052,9 @@ namespace NorroLor
                 float maximumWidth = Mathf.Max(1f, bounds.width - 14f);
                 NativeUI.SetRect(Heading.gameObject, new Rect(0f, 0f, maximumWidth, bounds.height));
                 float width = Mathf.Min(maximumWidth, Heading.preferredWidth + 2f);
-                float caption = (bounds.width - width - 12f) / 2f;
-                NativeUI.SetRect(Heading.gameObject, new Rect(caption, 0f, width, bounds.height));
-                NativeUI.SetRect(Triangle.gameObject, new Rect(caption + width + 4f,
+                float captionX = (bounds.width - width - 12f) / 2f;
+                NativeUI.SetRect(Heading.gameObject, new Rect(captionX, 0f, width, bounds.height));
+                NativeUI.SetRect(Triangle.gameObject, new Rect(captionX + width + 4f,
                     (bounds.height - 6f) / 2f, 8f, 6f));
             }
 
@@ -1088,25 +1088,25 @@ namespace NorroLor
         /// <summary>
         /// Single centred 240 px primary button in the dialog footer.
         /// </summary>
-        public static Button CreateDialogAction(Transform modal, Action action, string label,
+        public static Button CreateDialogAction(Transform content, Action action, string label,
             float width, float height, Font font = null)
-            => CreatePrimaryButton(modal, action, label, DialogActionBounds(width, height, true, true),
+            => CreatePrimaryButton(content, action, label, DialogActionBounds(width, height, true, true),
                 font: font);
 
-        public static Button CreateDialogActions(Transform modal, Action cancel, Action execute,
+        public static Button CreateDialogActions(Transform content, Action cancel, Action execute,
             string confirm, float width, float height, bool enabled = true, Font font = null)
-            => CreateDialogActions(modal, cancel, execute, confirm, width, height, out _, enabled, font);
+            => CreateDialogActions(content, cancel, execute, confirm, width, height, out _, enabled, font);
 
         /// <summary>
         /// Cancel goes in the left slot and the primary action in the right. Only the primary
         /// button receives the enabled flag, so Cancel is always clickable.
         /// </summary>
-        private static Button CreateDialogActions(Transform modal, Action cancel, Action execute,
+        private static Button CreateDialogActions(Transform content, Action cancel, Action execute,
             string confirm, float width, float height, out Button cancelButton, bool enabled = true, Font font = null)
         {
-            cancelButton = NativeUI.CreateButton(modal, cancel, "Cancel",
+            cancelButton = NativeUI.CreateButton(content, cancel, "Cancel",
                 DialogActionBounds(width, height, false), font: font);
-            return CreatePrimaryButton(modal, execute, confirm, DialogActionBounds(width, height, true),
+            return CreatePrimaryButton(content, execute, confirm, DialogActionBounds(width, height, true),
                 enabled, font: font);
         }
 
@@ -1314,12 +1314,12 @@ namespace NorroLor
             Sprite border = GUIManager.Instance.GetSprite("panel_border_128");
             if (border != null && border.border.sqrMagnitude > 0f)
             {
-                Image fill = panel.AddComponent<Image>();
-                fill.sprite = border;
-                fill.type = Image.Type.Sliced;
-                fill.fillCenter = false;
-                fill.color = Color.white;
-                fill.raycastTarget = false;
+                Image frame = panel.AddComponent<Image>();
+                frame.sprite = border;
+                frame.type = Image.Type.Sliced;
+                frame.fillCenter = false;
+                frame.color = Color.white;
+                frame.raycastTarget = false;
 
                 Image glow = NativeUI.CreatePanel(panel.transform,
                     new Rect(0f, 0f, rect.width, rect.height)).AddComponent<Image>();
@@ -1395,7 +1395,7 @@ namespace NorroLor
                 new Rect(rect.x + 6f, rect.y + 6f, width, height));
             track.SetRadius(4f);
             track.gameObject.AddComponent<Mask>().showMaskGraphic = false;
-            Sprite amber = border == null ? null : NativeAmberProgressSprite(border.overrideSprite ?? border.sprite, false);
+            Sprite amber = border == null ? null : NativeProgressSprite(border.overrideSprite ?? border.sprite, false);
             if (amber != null)
             {
                 Image fill = NativeUI.CreatePanel(track.transform,
@@ -1562,22 +1562,22 @@ namespace NorroLor
             /// </summary>
             public void Set(int value, int minimum, int maximum, bool enabled, bool forceText = false)
             {
-                bool firstRange = !_ratioInitialized || _minimum != minimum ||
+                bool rangeChanged = !_ratioInitialized || _minimum != minimum ||
                     _maximum != Mathf.Max(minimum, maximum);
                 _minimum = minimum;
                 _maximum = Mathf.Max(minimum, maximum);
                 _value = Mathf.Clamp(value, _minimum, _maximum);
                 _requestedEnabled = enabled;
                 _enabled = enabled && _maximum > _minimum;
-                bool clearIncompleteEntry = int.TryParse(Field.text, out int entered) &&
+                bool entryOutOfReach = int.TryParse(Field.text, out int entered) &&
                     (entered < Math.Min(_minimum, 0) || entered > Math.Max(_maximum, 0));
-                if (forceText || !Field.isFocused || clearIncompleteEntry || !_enabled)
+                if (forceText || !Field.isFocused || entryOutOfReach || !_enabled)
                     Field.SetTextWithoutNotify(_value.ToString());
                 Field.interactable = _enabled;
                 if (Stock != null)
                 {
                     Stock.text = _maximum.ToString("N0");
-                    if (firstRange) CenterRatio();
+                    if (rangeChanged) CenterRatio();
                 }
                 SetButtonEnabled(Minus, _enabled && _value > _minimum);
                 SetButtonEnabled(Plus, _enabled && _value < _maximum);
@@ -2005,10 +2005,10 @@ namespace NorroLor
         private static Rect WindowDialogShade(Transform root)
         {
             RectTransform parent = (RectTransform)root.parent;
-            Vector2 size = parent.sizeDelta;
-            Vector2 dialog = ((RectTransform)root).sizeDelta;
-            float y = -((RectTransform)root).anchoredPosition.y;
-            return new Rect((dialog.x - size.x) / 2f, -y, size.x, size.y);
+            Vector2 parentSize = parent.sizeDelta;
+            Vector2 rootSize = ((RectTransform)root).sizeDelta;
+            return new Rect((rootSize.x - parentSize.x) / 2f, ((RectTransform)root).anchoredPosition.y,
+                parentSize.x, parentSize.y);
         }
 
         /// <summary>
@@ -2020,9 +2020,9 @@ namespace NorroLor
             rect = WindowDialogBounds(root, rect);
             if (content.parent != root)
             {
-                Rect viewport = WindowDialogShade(root);
-                NativeUI.SetRect(content.parent.gameObject, viewport);
-                rect.position -= viewport.position;
+                Rect shade = WindowDialogShade(root);
+                NativeUI.SetRect(content.parent.gameObject, shade);
+                rect.position -= shade.position;
             }
             NativeUI.SetRect(content.gameObject, rect);
         }
@@ -2209,14 +2209,14 @@ namespace NorroLor
         {
             GameObject track = NativeUI.CreatePanel(parent, rect);
             Image trackImage = track.AddComponent<Image>();
-            GameObject area = NativeUI.CreatePanel(track.transform, new Rect(0f, 0f, rect.width, rect.height));
-            RectTransform areaRect = area.GetComponent<RectTransform>();
-            areaRect.anchorMin = Vector2.zero;
-            areaRect.anchorMax = Vector2.one;
-            areaRect.offsetMin = areaRect.offsetMax = Vector2.zero;
-            Image handleImage = area.AddComponent<Image>();
+            GameObject handle = NativeUI.CreatePanel(track.transform, new Rect(0f, 0f, rect.width, rect.height));
+            RectTransform handleRect = handle.GetComponent<RectTransform>();
+            handleRect.anchorMin = Vector2.zero;
+            handleRect.anchorMax = Vector2.one;
+            handleRect.offsetMin = handleRect.offsetMax = Vector2.zero;
+            Image handleImage = handle.AddComponent<Image>();
             Scrollbar scrollbar = track.AddComponent<Scrollbar>();
-            scrollbar.handleRect = areaRect;
+            scrollbar.handleRect = handleRect;
             scrollbar.targetGraphic = handleImage;
             scrollbar.direction = direction;
             GUIManager.Instance.ApplyScrollbarStyle(scrollbar);
@@ -2558,8 +2558,8 @@ namespace NorroLor
             }
             try { BuildSliderTrack(root.transform, rect, control, artwork); }
             finally { if (template != null) UnityEngine.Object.Destroy(template.gameObject); }
-            NativeMarkerGraphic Thumb = BuildSliderHandle(root.transform, rect, slider);
-            control.Thumb = Thumb;
+            NativeMarkerGraphic thumb = BuildSliderHandle(root.transform, rect, slider);
+            control.Thumb = thumb;
 
             slider.targetGraphic = target;
             // The range is applied before the value listener is bound, so the initial value never
@@ -2568,7 +2568,7 @@ namespace NorroLor
             if (!preview)
             {
                 if (tooltipParent != null)
-                    AttachSliderFeedback(root, slider, Thumb, tooltipParent, formatCaption, font);
+                    AttachSliderFeedback(root, slider, thumb, tooltipParent, formatCaption, font);
                 BindSliderValue(control, onChanged);
             }
             return control;
@@ -2583,14 +2583,14 @@ namespace NorroLor
         private static void BuildSliderTrack(Transform root, Rect rect, SliderControl control, Image artwork)
         {
             float trackTop = (rect.height - SliderOuterHeight) / 2f;
-            Sprite amber = artwork == null ? null : UI.NativeAmberProgressSprite(artwork.overrideSprite ?? artwork.sprite, true);
+            Sprite shade = artwork == null ? null : UI.NativeProgressSprite(artwork.overrideSprite ?? artwork.sprite, true);
             NativeRoundedSurface track = UI.CreateRoundedSurface(root, NativeProgressTrack,
                 new Rect(0f, trackTop, rect.width, SliderOuterHeight));
-            if (amber != null)
+            if (shade != null)
             {
                 track.gameObject.AddComponent<Mask>().showMaskGraphic = false;
                 NativeShadedSliderSegment(track.transform, rect.width,
-                    SliderOuterHeight, artwork, amber).Set(0f, rect.width, NativeProgressTrack);
+                    SliderOuterHeight, artwork, shade).Set(0f, rect.width, NativeProgressTrack);
             }
             Transform fillTrack = NativeUI.CreatePanel(root,
                 new Rect(SliderFrameInset, trackTop + SliderFrameInset,
@@ -2602,15 +2602,15 @@ namespace NorroLor
             // The inner track keeps its own dark fill visible while still clipping the bands to
             // its rounded shape.
             fillTrack.gameObject.AddComponent<Mask>().showMaskGraphic = true;
-            if (amber != null)
-                NativeShadedSliderSegment(fillTrack, control.TrackWidth, SliderTrackHeight, artwork, amber)
+            if (shade != null)
+                NativeShadedSliderSegment(fillTrack, control.TrackWidth, SliderTrackHeight, artwork, shade)
                     .Set(0f, control.TrackWidth, NativeSliderUnavailable);
             control.Available = NativeShadedSliderSegment(fillTrack, control.TrackWidth,
-                SliderTrackHeight, artwork, amber);
+                SliderTrackHeight, artwork, shade);
             control.Base = NativeShadedSliderSegment(fillTrack, control.TrackWidth,
-                SliderTrackHeight, artwork, amber);
+                SliderTrackHeight, artwork, shade);
             control.Change = NativeShadedSliderSegment(fillTrack, control.TrackWidth,
-                SliderTrackHeight, artwork, amber);
+                SliderTrackHeight, artwork, shade);
             control.LimitMarker = NativeUI.CreateImage(fillTrack, UI.NativeOldValueColor,
                 new Rect(0f, 0f, 2f, SliderTrackHeight));
         }
@@ -2630,10 +2630,10 @@ namespace NorroLor
             handle.pivot = new Vector2(0.5f, 0.5f);
             handle.sizeDelta = new Vector2(NativeMarkerSize, 0f);
             handle.anchoredPosition = Vector2.zero;
-            NativeMarkerGraphic Thumb = CreateMarker(handle, NativeActiveMarkerColor,
+            NativeMarkerGraphic thumb = CreateMarker(handle, NativeActiveMarkerColor,
                 new Rect(0f, 0f, NativeMarkerSize, NativeMarkerSize), false);
             slider.handleRect = handle;
-            return Thumb;
+            return thumb;
         }
 
         /// <summary>
@@ -2678,8 +2678,7 @@ namespace NorroLor
             {
                 if (control.ChangingRange) return;
                 int previous = control.Value;
-                int rounded = Mathf.RoundToInt(raw);
-                control.Set(rounded);
+                control.Set(Mathf.RoundToInt(raw));
                 if (control.Value != previous) onChanged?.Invoke(control.Value);
             });
         }
@@ -3252,8 +3251,7 @@ namespace NorroLor
                 Strike.enabled = value;
                 Strike.color = Label.color;
                 Strike.SetVerticesDirty();
-                Color colour = value ? NativeHeadingColor : UI.NativeInactiveMarkerColor;
-                Marker.Set(colour);
+                Marker.Set(value ? NativeHeadingColor : NativeInactiveMarkerColor);
             }
         }
 
