@@ -37,8 +37,8 @@ namespace NorroLor
         private const int CaptureScale = 4;
         private const int OutputScale = 2;
         /// <summary>
-        /// Every built object is moved to this layer. The capture camera's culling mask
-        /// `int.MinValue` has only bit 31 set, so it draws nothing else.
+        /// Every built object is moved to this layer. The capture camera's culling mask has only
+        /// this bit set, so it draws nothing else.
         /// </summary>
         private const int CaptureLayer = 31;
         /// <summary>
@@ -649,8 +649,7 @@ namespace NorroLor
                 var current = type.GetField("m_current", StaticFlags);
                 if (current?.GetValue(null) as UITooltip == _nativeTooltip)
                 {
-                    var hide = type.GetMethod("HideTooltip", StaticFlags, null, Type.EmptyTypes, null);
-                    hide?.Invoke(null, null);
+                    type.GetMethod("HideTooltip", StaticFlags, null, Type.EmptyTypes, null)?.Invoke(null, null);
                 }
             }, out _);
             _nativeTooltip = null;
@@ -757,7 +756,7 @@ namespace NorroLor
                 int height = ReadInt(source, 20);
                 int sequence = 0;
                 WriteChunk(output, "IHDR", Slice(source, 16, 13));
-                WriteChunk(output, "acTL", Integers(frames.Count, 0));
+                WriteChunk(output, "acTL", BigEndianBytes(frames.Count, 0));
                 for (int offset = 33; offset < source.Length;)
                 {
                     int length = ReadInt(source, offset);
@@ -775,7 +774,7 @@ namespace NorroLor
                     // 232 give 1000, so each frame lasts `delayMs` milliseconds. Dispose and blend
                     // ops stay 0.
                     byte[] control = new byte[26];
-                    Array.Copy(Integers(sequence++, width, height, 0, 0), control, 20);
+                    Array.Copy(BigEndianBytes(sequence++, width, height, 0, 0), control, 20);
                     control[20] = (byte)(delayMs >> 8); control[21] = (byte)delayMs;
                     control[22] = 3; control[23] = 232;
                     WriteChunk(output, "fcTL", control);
@@ -794,7 +793,7 @@ namespace NorroLor
                                 // fdAT data is the IDAT payload prefixed with its own sequence
                                 // number. fcTL and fdAT share one increasing counter, and every
                                 // IDAT chunk of a frame takes the next number.
-                                Array.Copy(Integers(sequence++), frameData, 4);
+                                Array.Copy(BigEndianBytes(sequence++), frameData, 4);
                                 Array.Copy(data, 0, frameData, 4, length);
                                 WriteChunk(output, "fdAT", frameData);
                             }
@@ -823,7 +822,7 @@ namespace NorroLor
         /// <summary>
         /// Packs each value as four big-endian bytes, e.g. 1000 becomes 00 00 03 E8.
         /// </summary>
-        private static byte[] Integers(params int[] values)
+        private static byte[] BigEndianBytes(params int[] values)
         {
             byte[] result = new byte[values.Length * 4];
             for (int i = 0; i < values.Length; ++i)
@@ -839,15 +838,13 @@ namespace NorroLor
         private static void WriteChunk(Stream output, string kind, byte[] data)
         {
             byte[] name = Encoding.ASCII.GetBytes(kind);
-            byte[] length = Integers(data.Length);
-            output.Write(length, 0, 4);
+            output.Write(BigEndianBytes(data.Length), 0, 4);
             output.Write(name, 0, 4);
             output.Write(data, 0, data.Length);
             uint crc = 0xFFFFFFFFu;
             foreach (byte value in name) crc = CrcByte(crc, value);
             foreach (byte value in data) crc = CrcByte(crc, value);
-            byte[] bytes = Integers((int)~crc);
-            output.Write(bytes, 0, 4);
+            output.Write(BigEndianBytes((int)~crc), 0, 4);
         }
 
         /// <summary>
@@ -905,7 +902,7 @@ namespace NorroLor
                     _camera.farClipPlane = 4f;
                     _camera.clearFlags = CameraClearFlags.SolidColor;
                     _camera.backgroundColor = Background;
-                    _camera.cullingMask = int.MinValue;
+                    _camera.cullingMask = 1 << CaptureLayer;
                     _camera.allowHDR = false;
                     _camera.allowMSAA = false;
                     _texture = new RenderTexture(canvasWidth * CaptureScale, canvasHeight * CaptureScale, 24, RenderTextureFormat.ARGB32);
@@ -981,7 +978,7 @@ namespace NorroLor
                 ComponentGallery.SetLayer(Content);
                 RenderTexture priorTarget = RenderTexture.active;
                 Texture2D texture = null;
-                RenderTexture resolved = null;
+                RenderTexture downsampled = null;
                 try
                 {
                     _camera.Render();
@@ -989,9 +986,9 @@ namespace NorroLor
                     // canvas size.
                     int outputWidth = _texture.width / CaptureScale * OutputScale;
                     int outputHeight = _texture.height / CaptureScale * OutputScale;
-                    resolved = RenderTexture.GetTemporary(outputWidth, outputHeight, 0, RenderTextureFormat.ARGB32);
-                    Graphics.Blit(_texture, resolved);
-                    RenderTexture.active = resolved;
+                    downsampled = RenderTexture.GetTemporary(outputWidth, outputHeight, 0, RenderTextureFormat.ARGB32);
+                    Graphics.Blit(_texture, downsampled);
+                    RenderTexture.active = downsampled;
                     texture = new Texture2D(outputWidth, outputHeight, TextureFormat.RGB24, false);
                     texture.ReadPixels(new Rect(0, 0, outputWidth, outputHeight), 0, 0);
                     texture.Apply(false, false);
@@ -1004,7 +1001,7 @@ namespace NorroLor
                 {
                     RenderTexture.active = priorTarget;
                     if (texture != null) UnityEngine.Object.Destroy(texture);
-                    if (resolved != null) RenderTexture.ReleaseTemporary(resolved);
+                    if (downsampled != null) RenderTexture.ReleaseTemporary(downsampled);
                 }
             }
 

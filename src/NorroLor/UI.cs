@@ -1912,7 +1912,7 @@ namespace NorroLor
             string quantity, Rect rect, bool strikethrough = false, Color? color = null, float leftPadding = 7f,
             float rightPadding = 9f, Font font = null)
         {
-            float icon = Mathf.Min(31f, rect.height - 4f);
+            float iconSize = Mathf.Min(31f, rect.height - 4f);
             bool compact = rect.width < 330f;
             float quantityWidth = compact ? 110f : 136f;
             float quantityLeft = rect.width - quantityWidth - rightPadding;
@@ -1922,7 +1922,7 @@ namespace NorroLor
             // does not clip them.
             ScrollRect tableScroll = parent.GetComponentInParent<ScrollRect>();
             ItemRow row = CreateItemRowContent(parent, prefab, name, rect, new Rect(leftPadding,
-                (rect.height - icon) / 2f, icon, icon),
+                (rect.height - iconSize) / 2f, iconSize, iconSize),
                 new Rect(textLeft, 0f, textWidth, rect.height), compact ? 16 : 17,
                 tableScroll != null ? tableScroll.transform.parent : parent, color, font);
             if (!string.IsNullOrEmpty(quantity))
